@@ -1,0 +1,34 @@
+/*
+ * Sends show, hide and kill requests over the UI named pipe to the instance hosting the UI
+ * service; App uses it from a later launch to control the running one. One proxy, created at type
+ * initialization, is shared by all calls.
+ */
+using System.ServiceModel;
+
+namespace SureCheck.WcfService
+{
+    public class UIClient
+    {
+        static ChannelFactory<IUIService> pipeFactory =
+            new ChannelFactory<IUIService>(
+                new NetNamedPipeBinding(),
+                new EndpointAddress("net.pipe://localhost/PipeUI"));
+
+        static IUIService pipeProxy = pipeFactory.CreateChannel();
+
+        public static void ShowUI()
+        {
+            pipeProxy.ShowUI();
+        }
+
+        public static void HideUI()
+        {
+            pipeProxy.HideUI();
+        }
+
+        public static void Kill()
+        {
+            pipeProxy.Kill();
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Management.Automation;
+using System.Management.Automation.Language;
+using System.Reflection;
+using System.Security.Principal;
+using System.Threading;
+
+namespace InstallUWP
+{
+    internal class Program
+    {
+        private static bool IsRunAsAdmin()
+        {
+            var wi = System.Security.Principal.WindowsIdentity.GetCurrent();
+            var wp = new System.Security.Principal.WindowsPrincipal(wi);
+            return wp.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+        }
+
+        /// <summary>
+        /// Single quotes stop PowerShell from expanding $ or backticks in the path, and the escape
+        /// handles quotes inside the path.
+        /// </summary>
+        private static string QuotePath(string path)
+        {
+            return "'" + CodeGeneration.EscapeSingleQuotedStringContent(path) + "'";
+        }
+
+        private static int Main(string[] args)
+        {
+            if (!IsRunAsAdmin())
+            {
+                ProcessStartInfo proc = new ProcessStartInfo();
+                proc.UseShellExecute = true;
+                proc.WorkingDirectory = Environment.CurrentDirectory;
+                proc.FileName = Assembly.GetEntryAssembly().CodeBase;
+
+                foreach (string argument in args)
+                {
+                    // Each argument is wrapped in double quotes so arguments containing spaces
+                    // stay whole.
+                    proc.Arguments += string.Format("\"{0}\" ", argument);
+                }
+                // The runas verb needs UseShellExecute to raise the UAC prompt. Declining the
+                // prompt throws, which is caught here.
+                proc.Verb = "runas";
+
+                try
+                {
+                    Process.Start(proc);
+                }
+                catch
+                {
+                    Console.WriteLine("This application requires elevated credentials in order to operate correctly!");
+                }
+            }
+
+
+            // Searches the executable's folder and all of its subfolders.
+            var files = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.appx", SearchOption.AllDirectories);
+            var licfile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.xml", SearchOption.AllDirectories);
+            var millFile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.msix", SearchOption.AllDirectories);
+            var AppxBundleFile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.appxbundle", SearchOption.AllDirectories);
+            var MillBundleFile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.msixbundle", SearchOption.AllDirectories);
+
+            // Later matches override earlier ones, so the precedence is msixbundle, then
+            // appxbundle, then msix, then appx. With both an .appx and an .msixbundle present, the
+            // .msixbundle is used. Only the first hit of each kind counts.
+            string file = string.Empty;
+            if (files.Length > 0)
+            {
+                file = files[0].ToString();
+            }
+            if (millFile.Length > 0)
+            {
+                file = millFile[0].ToString();
+            }
+            if (AppxBundleFile.Length > 0)
+            {
+                file = AppxBundleFile[0].ToString();
+            }
+            if (MillBundleFile.Length > 0)
+            {
+                file = MillBundleFile[0].ToString();
+            }
+
+            // Returns -1 when no package or no license file was found.
+            if (file.Length == 0 || licfile.Length == 0)
+                return -1;
+
+            // Provisioning for all users runs before the current-user install. The semicolon runs
+            // both commands in sequence in one script. Only the first .xml file found is used as
+            // the license.
+            string script = @"Add-ProvisionedAppxPackage -Online -PackagePath ";
+            script += QuotePath(file);
+            script += " -LicensePath ";
+            script += QuotePath(licfile[0]);
+            script += ";Add-AppxPackage -Path ";
+            script += QuotePath(file);
+            using (PowerShell powerShellInstance = PowerShell.Create())
+            {
+                powerShellInstance.AddScript(script);
+                IAsyncResult result = powerShellInstance.BeginInvoke();
+
+                // Polls once per second, so a 30-second install prints about 30 waiting lines.
+                while (!result.IsCompleted)
+                {
+                    Console.WriteLine("Waiting for pipeline to finish...");
+                    Thread.Sleep(1000);
+                }
+                Console.WriteLine("Finished!");
+            }
+
+            return 0;
+        }
+    }
+}
