@@ -23,6 +23,16 @@ namespace WelroLia
         public static bool Register;
         public static bool ShortDst;
         public static bool Unregister;
+        public static bool ABO;
+        public static bool BCF;
+        public static bool BHM1;
+        public static bool BHM2;
+        public static bool BatteryStatusError;
+        public static bool BatteryStatusTest;
+        public static bool LaunchUI;
+        public static bool MonitorTests;
+        public static bool SmartCheckError;
+        public static bool SmartCheckTest;
 
         public static int LaunchPoint;
 
@@ -277,6 +287,16 @@ namespace WelroLia
                 new string[] { "bool", "kill" },
                 new string[] { "bool", "register" },
                 new string[] { "bool", "unregister" },
+                new string[] { "bool", "abo" },
+                new string[] { "bool", "bcf" },
+                new string[] { "bool", "bhm1" },
+                new string[] { "bool", "bhm2" },
+                new string[] { "bool", "batterystatuserror" },
+                new string[] { "bool", "batterystatustest" },
+                new string[] { "bool", "launchui" },
+                new string[] { "bool", "monitortests" },
+                new string[] { "bool", "smartcheckerror" },
+                new string[] { "bool", "smartchecktest" },
                 new string[] { "int", "launchpoint" },
                 new string[] { "string", "runtests" },
                 new string[] { "string", "sessionid" }
@@ -293,13 +313,24 @@ namespace WelroLia
             CommandLine.Register = GetBoolParameterValue("register");
             CommandLine.ShortDst = GetBoolParameterValue("shortdst");
             CommandLine.Unregister = GetBoolParameterValue("unregister");
+            CommandLine.ABO = GetBoolParameterValue("abo");
+            CommandLine.BCF = GetBoolParameterValue("bcf");
+            CommandLine.BHM1 = GetBoolParameterValue("bhm1");
+            CommandLine.BHM2 = GetBoolParameterValue("bhm2");
+            CommandLine.BatteryStatusError = GetBoolParameterValue("batterystatuserror");
+            CommandLine.BatteryStatusTest = GetBoolParameterValue("batterystatustest");
+            CommandLine.LaunchUI = GetBoolParameterValue("launchui");
+            CommandLine.MonitorTests = GetBoolParameterValue("monitortests");
+            CommandLine.SmartCheckError = GetBoolParameterValue("smartcheckerror");
+            CommandLine.SmartCheckTest = GetBoolParameterValue("smartchecktest");
 
             CommandLine.LaunchPoint = GetIntegerParameterValue("launchpoint");
 
             CommandLine.RunTests = GetStringParameterValue("runtests");
             CommandLine.SessionID = GetStringParameterValue("sessionid");
 
-            CommandLine.TestsToRun = (CommandLine.BatteryTest || CommandLine.ShortDst || CommandLine.FST || CommandLine.XST);
+            CommandLine.TestsToRun = (CommandLine.BatteryTest || CommandLine.ShortDst || CommandLine.FST || CommandLine.XST
+                || CommandLine.MonitorTests || CommandLine.BatteryStatusTest || CommandLine.SmartCheckTest);
         }
     }
 }

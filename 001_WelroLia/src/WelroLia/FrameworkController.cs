@@ -20,7 +20,6 @@ using Zen.Barcode;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Interfaces;
-using FileProviderScriptInjector;
 
 namespace WelroLia
 {
@@ -565,7 +564,7 @@ namespace WelroLia
             };
 
             // Replaces the history object, so every later history read goes through these loggers.
-            fw.History = ToolFrameworkPackage.History.Create(platform, s, f, loggers);
+            fw.History = ToolFrameworkPackage.History2.Create(platform, s, f, loggers);
             return Accepted("", null);
         }
 

@@ -623,7 +623,7 @@ namespace SureCheck
         {
             try
             {
-                WelroLia.HpdiagsRegistry.GetWindowsReleaseId();
+                WelroLia.DorlabexRegistry.GetWindowsReleaseId();
             }
             catch
             {

@@ -37,6 +37,7 @@ namespace ToolFrameworkPackage
         public long RemainingTime { get; set; }
         public long Timestamp { get; set; } = DateTime.Now.Ticks;
         public IEnumerable<Guid> Unstaged { get; set; } = new List<Guid>();
+        public List<ToolStatus> Statuses { get; set; } = new List<ToolStatus>();
     }
 
     public class ToolStatus
@@ -93,6 +94,9 @@ namespace ToolFrameworkPackage
         public State Result { get; set; }
         public string ErrorCode { get; set; }
         public string FailureId { get; set; }
+        public string FormattedResult { get; set; }
+        public int ResultCode { get; set; }
+        public int ResultType { get; set; }
         public string LogData { get; set; }
         public JObject MetaData { get; set; }
         public Type MetaDataType { get; set; }

@@ -141,7 +141,8 @@ namespace ToolFrameworkPackage
                 PercentComplete = percent,
                 RemainingTime = remaining,
                 Timestamp = DateTime.Now.Ticks,
-                Unstaged = waiting
+                Unstaged = waiting,
+                Statuses = GetToolStatus().Where(t => ToolLoader.Context(t.Id).Staged || run.Any(c => c.Tool.Id == t.Id)).ToList()
             };
         }
 

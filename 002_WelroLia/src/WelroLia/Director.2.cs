@@ -17,6 +17,17 @@ namespace WelroLia
         {
             Dictionary<string, Dictionary<string, string>> content;
             private ILocalizeContext Localize { get; set; }
+
+            /// <summary>Reads the text of every language from the embedded Localization.json.</summary>
+            public LocalizedContent(ILocalizeContext localize)
+            {
+                Localize = localize;
+                using (var stream = typeof(Director).Assembly.GetManifestResourceStream("WelroLia.Localization.json"))
+                using (var reader = new System.IO.StreamReader(stream))
+                {
+                    content = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(reader.ReadToEnd());
+                }
+            }
         }
 
 

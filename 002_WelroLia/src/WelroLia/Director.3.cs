@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Interfaces;
+using HPSU_Core2;
 
 namespace WelroLia
 {
@@ -690,12 +691,14 @@ namespace WelroLia
         /// <param name="framework">The framework.</param>
         private async Task RegisterBuiltInDiscoveryTools(ToolFrameworkPackage.IToolFramework framework)
         {
-            // StorageDiscovery is the only built-in discovery tool registered here. Each call
+            // StorageDiscovery and the two RALRIZOLog tools are registered here, in order. Each call
             // constructs a fresh instance and routes it through RegisterDiscoveryTool, which loads
             // it if it is an ITool and then registers it by its ItemType. The call is awaited, so
             // RegisterBuiltInTools resumes only after the load and registration have completed. An
             // exception from either step propagates to the caller unchanged.
             await RegisterDiscoveryTool(framework, new StorageDiscovery());
+            await RegisterDiscoveryTool(framework, new RALRIZOLogTool());
+            await RegisterDiscoveryTool(framework, new ClearRALRIZOLogTool());
         }
         /// <summary>
         /// Registers the built in tools.

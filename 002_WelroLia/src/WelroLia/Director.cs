@@ -16,8 +16,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using HPSU_Core2;
 using ToolFrameworkPackage;
-using Banner = ToolFrameworkPackage.Banner;
-using SureCheckClientData;
 
 namespace WelroLia
 {
@@ -168,28 +166,9 @@ namespace WelroLia
             }
         }
 
-        /// <summary>
-        /// Forwards to the three-argument overload and supplies the shared singleton, so
-        /// registrations are tied to Instance whatever object calls this.
-        /// </summary>
-        private async Task RegisterDiscoveryTool(IToolFramework framework, ILoadableTool tool)
-        {
-            await RegisterDiscoveryTool(framework, tool, Instance);
-        }
-
-        /// <summary>
-        /// Each registration is awaited before the next starts, so RALRIZOLogTool is registered
-        /// ahead of ClearRALRIZOLogTool.
-        /// </summary>
-        private async Task RegisterBuiltInDiscoveryTools(IToolFramework framework)
-        {
-            await RegisterDiscoveryTool(framework, new RALRIZOLogTool());
-            await RegisterDiscoveryTool(framework, new ClearRALRIZOLogTool());
-        }
-
         public async Task InitializeDiscovery(IToolFramework framework)
         {
-            await RegisterBuiltInDiscoveryTools(framework);
+            await RegisterBuiltInTools(framework);
         }
 
         /// <summary>

@@ -19,13 +19,11 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Media;
-using Core;
 using WelroLia.Security;
-using WelroLia.ViewModel;
 using Interfaces;
 using ToolFrameworkPackage;
+using ExceptionEventArgs = ToolFrameworkPackage.ExceptionEventArgs;
 using IToolContext = ToolFrameworkPackage.IToolContext;
-using WelroLia.TelemetrySupport;
 using SureCheck.WcfService;
 
 namespace WelroLia
@@ -102,7 +100,8 @@ namespace WelroLia
                 new HTMLLogger(ToolFramework.Platform, SystemInfo.Instance, SystemInfo.Instance, ToolFramework.ToolLoader.ToolContextDictionary.Values.Select(s => s.Tool)),
                 new CEEmentLogger(ToolFramework.Platform, SystemInfo.Instance, (ICeementSystem)SystemInfo.Instance, ToolFramework.CSOSession),
                 new TelemetryLogger(ToolFramework.Platform, SystemInfo.Instance, (ICeementSystem) SystemInfo.Instance, ToolFramework.CSOSession),
-                new RecordLogger(ToolFramework.Platform, SystemInfo.Instance, (ICeementSystem)SystemInfo.Instance, ToolFramework.CSOSession)
+                new RecordLogger(ToolFramework.Platform, SystemInfo.Instance, (ICeementSystem)SystemInfo.Instance, ToolFramework.CSOSession),
+                new MonitoringLogger()
             };
             // History is assigned only after the writer list exists, because the writers are
             // passed to it at construction.

@@ -33,6 +33,7 @@ using System.Windows.Markup;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using ToolFrameworkPackage;
+using SureCheckComServer;
 using Assembly = System.Reflection.Assembly;
 
 namespace WelroLia {

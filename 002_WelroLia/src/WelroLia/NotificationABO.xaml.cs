@@ -4,7 +4,6 @@
  * topmost state, and the texts are bound when the window loads. Following the link opens its
  * address outside the program and then dismisses the window the same way OK does.
  */
-using HP.GARRIRA.SystemsTools.DspDiag.Utility;
 using Interfaces;
 using System;
 using System.ComponentModel;

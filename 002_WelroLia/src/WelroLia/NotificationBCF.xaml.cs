@@ -4,7 +4,6 @@
  * topmost state. The texts are bound only once the window has loaded, and both OK and a close
  * request end in Hide and Close.
  */
-using HP.GARRIRA.SystemsTools.DspDiag.Utility;
 using Interfaces;
 using System;
 using System.ComponentModel;

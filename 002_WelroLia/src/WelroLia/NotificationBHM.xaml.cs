@@ -4,7 +4,6 @@
  * Loaded handler supplies the texts. Clicking the link hands its address to the shell and
  * dismisses the window, and OK dismisses it directly.
  */
-using HP.GARRIRA.SystemsTools.DspDiag.Utility;
 using Interfaces;
 using System;
 using System.ComponentModel;

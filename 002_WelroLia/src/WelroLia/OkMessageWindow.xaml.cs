@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using HP.GARRIRA.SystemsTools.DspDiag.Utility;
 
 namespace WelroLia
 {
