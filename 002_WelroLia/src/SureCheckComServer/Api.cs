@@ -33,6 +33,7 @@ namespace SureCheckComServer
         public Settings Settings { get; }
         public IToolFramework Framework { get; }
         public ILocalizeContext LocalizeContext { get; }
+        public string BaseUri => WelroLia.BaseUriFactory.BaseUri;
 
         public Api(Window mainWindow, object owner, ISystemInfo systemInfo, ISureCheckDirector director,
             Settings settings, IToolFramework framework, ILocalizeContext localizeContext)

@@ -73,6 +73,8 @@ namespace WelroLia
         /// </summary>
         public static bool ToolsAreLoaded = false;
 
+        private Microsoft.AspNetCore.Hosting.IWebHost webHost;
+
         /// <summary>
         /// <internal>Initializes a new instance of the <see cref="UserInterface"/> class</internal>
         /// </summary>
@@ -146,6 +148,8 @@ namespace WelroLia
                Telemetry.Initialize();
             });
             WcfService.Start();
+            webHost = WebApiHost.Start(ToolFramework, Director.Instance, Settings, SystemInfo.Instance, SystemInfo.Instance,
+                () => Application.Current.MainWindow as IMainWindow, this);
         }
 
         /// <summary>   Waiting for all tools to load.  </summary>
@@ -365,6 +369,7 @@ namespace WelroLia
 
         public void Dispose()
         {
+            webHost?.Dispose();
             // Uses the same process file name as SetBrowserFeatureControl, so the entry removed is
             // the one written at startup.
             DorlabexRegistry.CleanUpBrowserFeatureControlKey(currentProcessFileName);

@@ -1,0 +1,1 @@
+/* No inline bundle code is needed by this page. */

@@ -1,0 +1,1 @@
+/* No polyfills are needed by this page. */

@@ -1,0 +1,1 @@
+/* No third-party scripts are used by this page. */
