@@ -31,12 +31,14 @@ namespace WelroLia.Host
             discovery.Wait();
             framework.ToolLoader.Load(framework.Director.Tools).Wait();
             HttpSecurity.SetUserAgent();
+            Telemetry.Initialize();
             return framework;
         }
 
         public static void Main()
         {
             var framework = CreateFramework(out Settings settings);
+            framework.ExceptionRaised.Subscribe(e => Console.Error.WriteLine($"{e.Source}: {e.Message}"));
             WcfService.Start();
             using (WebApiHost.Start(framework, Director.Instance, settings, SystemInfo.Instance, SystemInfo.Instance, () => null, null))
             {

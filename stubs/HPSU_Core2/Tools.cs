@@ -1,7 +1,7 @@
 /*
  * Stand-in for the diagnostic tool plug-ins (the HPSU_Core2 tests) and the hardware they test.
  * Each test keeps the Id and name the program knows it by; Execute runs a small real check in ten
- * steps (drive tests read the drive's folder, battery tests read the batteries' charge, the others
+ * steps (drive tests read the drive or its folder, battery tests read the batteries' charge, the others
  * write and verify a memory buffer), reports progress, and stops as Cancelled when aborted. These
  * files are compiled into the program because the tests implement its ITool interface.
  */
@@ -51,7 +51,7 @@ namespace HPSU_Core2
         public ITestResult Execute(ToolExecutionContext context)
         {
             var result = new TestResult { Id = Id, ToolName = ToolName, ToolVersion = ToolVersion,
-                Instance = context.Instance ?? Instance, StartTime = DateTime.Now, MetaData = new ToolMetaData() };
+                Instance = string.IsNullOrEmpty(context.Instance) ? Instance : context.Instance, StartTime = DateTime.Now, MetaData = new ToolMetaData() };
             var state = State.ExecutionPassed;
             for (int step = 0; step < 10 && state == State.ExecutionPassed; step++)
             {
@@ -81,7 +81,22 @@ namespace HPSU_Core2
 
         protected override bool Check(string instance, int step)
         {
-            return Directory.Exists(instance) && Directory.EnumerateFileSystemEntries(instance).Take(step + 1).Count() >= 0;
+            if (Directory.Exists(instance))
+            {
+                return Directory.EnumerateFileSystemEntries(instance).Take(step + 1).Count() >= 0;
+            }
+            try
+            {
+                using (var drive = new FileStream(instance, FileMode.Open, FileAccess.Read))
+                {
+                    drive.Seek(step * 4096L, SeekOrigin.Begin);
+                    return drive.Read(new byte[4096], 0, 4096) > 0;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 

@@ -11,7 +11,7 @@ namespace WelroLia
 {
     public class CommodityTracking
     {
-        public const string EASURL = "https://eas-api.example/v1/GetNextPage";
+        public static readonly string EASURL = Settings.Current.CommodityTrackingUrl ?? "https://eas-api.example/v1/GetNextPage";
 
         public static IEnumerable<string> GetSectionUrls(string failureID, SystemInfo systemInfo, JObject metadata)
         {

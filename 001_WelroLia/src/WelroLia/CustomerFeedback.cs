@@ -8,7 +8,7 @@ namespace WelroLia
 {
     static class HpHelpAndSupportClient
     {
-        static readonly string baseUri = "https://support.example/helpandsupport";
+        static readonly string baseUri = Settings.Current.HelpAndSupportUrl ?? "https://support.example/helpandsupport";
 
         private const string recordLogname = "Device Diagnostics";
         private const string recordNotificationSource = "Notification";

@@ -21,6 +21,14 @@ namespace ToolFrameworkPackage
         public string RepairLogFolder { get; set; }
         /// <summary>Where telemetry events are sent.</summary>
         public string TelemetryUrl { get; set; }
+        /// <summary>The help and support site that customer feedback is sent to.</summary>
+        public string HelpAndSupportUrl { get; set; }
+        /// <summary>The commodity tracking service that failure ids are looked up at.</summary>
+        public string CommodityTrackingUrl { get; set; }
+
+        /// <summary>The settings the program starts with, read once.</summary>
+        public static Settings Current => current.Value;
+        static readonly System.Lazy<Settings> current = new System.Lazy<Settings>(() => Create(SystemInfo.Instance.Platform, string.Empty));
 
         public static Settings Create(IPlatform platform, string cso)
         {

@@ -1,6 +1,6 @@
 /*
- * Builds the failure id of a failed test: sixteen lowercase letters or digits in four groups of
- * four, taken from a hash of the test's id, its error level, the serial number, the extra data and
+ * Builds the failure id of a failed test: twenty-four uppercase letters or digits in four groups
+ * of six, taken from a hash of the test's id, its error level, the serial number, the extra data and
  * the start time, so the same failure always gives the same id.
  */
 using System;
@@ -12,7 +12,7 @@ namespace ToolFrameworkPackage
 {
     public class WarrantyGenerator
     {
-        private const string Digits = "0123456789abcdefghijklmnopqrstuvwxyz";
+        private const string Digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
         private readonly string failureId;
 
         public WarrantyGenerator(Guid toolId, uint errorLevel, string serialNumber, string extraData, DateTime startTime)
@@ -23,8 +23,8 @@ namespace ToolFrameworkPackage
             {
                 byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(
                     $"{toolId}|{errorLevel}|{serialNumber}|{extraData}|{startTime:s}"));
-                string code = new string(hash.Take(16).Select(b => Digits[b % Digits.Length]).ToArray());
-                failureId = string.Join("-", Enumerable.Range(0, 4).Select(i => code.Substring(i * 4, 4)));
+                string code = new string(hash.Take(24).Select(b => Digits[b % Digits.Length]).ToArray());
+                failureId = string.Join("-", Enumerable.Range(0, 4).Select(i => code.Substring(i * 6, 6)));
             }
         }
 

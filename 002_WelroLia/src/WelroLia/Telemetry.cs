@@ -17,7 +17,7 @@ namespace WelroLia
 
         public static void Initialize()
         {
-            collectorUrl = UserInterface.Settings?.TelemetryUrl;
+            collectorUrl = ToolFrameworkPackage.Settings.Current.TelemetryUrl;
         }
 
         public static void TelemetryLogsWriteEvent(Dictionary<string, string> properties, EventLogEntryType type, EventLoggerInstanceId id)
