@@ -15,6 +15,7 @@ namespace WelroLia.Tests
         public void ASessionOfTwoStandInTestsLeavesTheirResultsInHistory()
         {
             var framework = Started.Framework;
+            Started.WaitIdle();
             Assert.True(framework.Stage(audioTone));
             Assert.True(framework.Stage(webcam));
             var session = new SessionData { SessionId = Guid.NewGuid().ToString() };

@@ -10,7 +10,7 @@ namespace WelroLia.Tests
         static (int exitCode, string output) RunInstaller(string folder, string record)
         {
             foreach (var file in new[] { "InstallUWP.exe", "System.Management.Automation.dll" })
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file));
+                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(InstallerTests).Assembly.Location), file), Path.Combine(folder, file));
             var windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
             var start = new ProcessStartInfo(windows ? Path.Combine(folder, "InstallUWP.exe") : "mono", windows ? "" : "InstallUWP.exe")
             {

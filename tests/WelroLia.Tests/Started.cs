@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 using ToolFrameworkPackage;
 using WelroLia.Host;
 
@@ -8,5 +11,16 @@ namespace WelroLia.Tests
     {
         public static readonly ToolFramework Framework = Program.CreateFramework(out Settings);
         public static readonly Settings Settings;
+
+        /// <summary>Waits until no session the web API started is waiting or running.</summary>
+        public static void WaitIdle()
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                var sessions = Api.Send("GET", "/api/sessions").Result.Json();
+                if (!Framework.Executing && sessions.All(s => s["status"].Type != JTokenType.Null && !(bool)s["status"]["executing"])) return;
+                Thread.Sleep(100);
+            }
+        }
     }
 }

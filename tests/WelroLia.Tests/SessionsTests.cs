@@ -1,0 +1,38 @@
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace WelroLia.Tests
+{
+    public class SessionsTests
+    {
+        [Fact]
+        public async Task ASessionOfTwoTestsRunsAndIsReadBack()
+        {
+            Started.WaitIdle();
+            var created = await Api.Send("POST", "/api/sessions?sessionId=two-tests",
+                "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"},{\"id\":\"9DFF918D-5180-4B7D-B2CD-E0D2B11D95E0\"}]");
+            Assert.Equal(HttpStatusCode.Accepted, created.Status);
+
+            var read = await Api.Send("GET", "/api/sessions/two-tests");
+            for (int i = 0; i < 100 && (read.Json()["status"].Type == Newtonsoft.Json.Linq.JTokenType.Null || (bool)read.Json()["status"]["executing"]); i++)
+            {
+                Thread.Sleep(200);
+                read = await Api.Send("GET", "/api/sessions/two-tests");
+            }
+            Assert.Equal(new[] { 7, 7 }, read.Json()["status"]["statuses"].Select(s => (int)s["state"]));
+            Assert.Equal(HttpStatusCode.Created, (await Api.Send("PUT", "/api/sessions/two-tests?cancel=true")).Status);
+        }
+
+        [Fact]
+        public async Task UnknownSessionsTestsAndReusedIdsAreRefused()
+        {
+            Assert.Equal(HttpStatusCode.NotFound, (await Api.Send("GET", "/api/sessions/none")).Status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Api.Send("POST", "/api/sessions", "[{\"id\":\"00000000-0000-0000-0000-000000000001\"}]")).Status);
+            await Api.Send("POST", "/api/sessions?sessionId=reused", "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"}]");
+            Assert.Equal(HttpStatusCode.BadRequest, (await Api.Send("POST", "/api/sessions?sessionId=REUSED", "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"}]")).Status);
+        }
+    }
+}
