@@ -12,18 +12,18 @@ namespace WelroLia.Tests
         public async Task ASessionOfTwoTestsRunsAndIsReadBack()
         {
             Started.WaitIdle();
-            var created = await Api.Send("POST", "/api/sessions?sessionId=two-tests",
+            var created = await Api.Send("POST", "/api/sessions?sessionId=5e55a0b1-0000-4000-8000-000000000001",
                 "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"},{\"id\":\"9DFF918D-5180-4B7D-B2CD-E0D2B11D95E0\"}]");
             Assert.Equal(HttpStatusCode.Accepted, created.Status);
 
-            var read = await Api.Send("GET", "/api/sessions/two-tests");
+            var read = await Api.Send("GET", "/api/sessions/5e55a0b1-0000-4000-8000-000000000001");
             for (int i = 0; i < 100 && (read.Json()["status"].Type == Newtonsoft.Json.Linq.JTokenType.Null || (bool)read.Json()["status"]["executing"]); i++)
             {
                 Thread.Sleep(200);
-                read = await Api.Send("GET", "/api/sessions/two-tests");
+                read = await Api.Send("GET", "/api/sessions/5e55a0b1-0000-4000-8000-000000000001");
             }
             Assert.Equal(new[] { 7, 7 }, read.Json()["status"]["statuses"].Select(s => (int)s["state"]));
-            Assert.Equal(HttpStatusCode.Created, (await Api.Send("PUT", "/api/sessions/two-tests?cancel=true")).Status);
+            Assert.Equal(HttpStatusCode.Created, (await Api.Send("PUT", "/api/sessions/5e55a0b1-0000-4000-8000-000000000001?cancel=true")).Status);
         }
 
         [Fact]
@@ -31,8 +31,8 @@ namespace WelroLia.Tests
         {
             Assert.Equal(HttpStatusCode.NotFound, (await Api.Send("GET", "/api/sessions/none")).Status);
             Assert.Equal(HttpStatusCode.BadRequest, (await Api.Send("POST", "/api/sessions", "[{\"id\":\"00000000-0000-0000-0000-000000000001\"}]")).Status);
-            await Api.Send("POST", "/api/sessions?sessionId=reused", "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"}]");
-            Assert.Equal(HttpStatusCode.BadRequest, (await Api.Send("POST", "/api/sessions?sessionId=REUSED", "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"}]")).Status);
+            await Api.Send("POST", "/api/sessions?sessionId=5e55a0b1-0000-4000-8000-000000000002", "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"}]");
+            Assert.Equal(HttpStatusCode.BadRequest, (await Api.Send("POST", "/api/sessions?sessionId=5E55A0B1-0000-4000-8000-000000000002", "[{\"id\":\"8E2374D3-9406-41DE-A634-B9D0FA7803BD\"}]")).Status);
         }
     }
 }

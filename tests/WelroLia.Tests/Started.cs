@@ -12,13 +12,20 @@ namespace WelroLia.Tests
         public static readonly ToolFramework Framework = Program.CreateFramework(out Settings);
         public static readonly Settings Settings;
 
-        /// <summary>Waits until no session the web API started is waiting or running.</summary>
+        /// <summary>
+        /// Waits until no session the web API started is waiting or running, and the session
+        /// runner has unstaged the last one's tests.
+        /// </summary>
         public static void WaitIdle()
         {
             for (int i = 0; i < 300; i++)
             {
                 var sessions = Api.Send("GET", "/api/sessions").Result.Json();
-                if (!Framework.Executing && sessions.All(s => s["status"].Type != JTokenType.Null && !(bool)s["status"]["executing"])) return;
+                if (!Framework.Executing && sessions.All(s => s["status"].Type != JTokenType.Null && !(bool)s["status"]["executing"]))
+                {
+                    Thread.Sleep(1500);
+                    return;
+                }
                 Thread.Sleep(100);
             }
         }
