@@ -54,7 +54,7 @@ namespace WelroLia
 
                 // The file is named by calendar day. StreamWriter without an append flag replaces
                 // any file already saved under that name earlier the same day.
-                string log = Path.Combine((UserInterface.Settings ?? ToolFrameworkPackage.Settings.Create(ToolFrameworkPackage.SystemInfo.Instance.Platform, string.Empty)).RepairLogFolder, String.Concat(DateTime.Now.ToString("dd-MMM-yyyy"), "_manual_fix_log.txt"));
+                string log = Path.Combine(ToolFrameworkPackage.Settings.Current.RepairLogFolder, String.Concat(DateTime.Now.ToString("dd-MMM-yyyy"), "_manual_fix_log.txt"));
                 System.IO.StreamWriter file = new System.IO.StreamWriter(log);
 
                 file.WriteLine("ROOT_CAUSE_CODES_VARIABLE_CSV_INPUT,1,OF");
