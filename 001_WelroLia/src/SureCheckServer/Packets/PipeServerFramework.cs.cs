@@ -26,6 +26,7 @@ namespace SureCheckServer.Packets
             this.system = system;
             this.localize = localize;
             this.controller = new FrameworkController(framework, director, settings, system, localize);
+            PipeRequest.AsLocalAgent(controller);
         }
 
         public IEnumerable<string> GetSupportedTests()

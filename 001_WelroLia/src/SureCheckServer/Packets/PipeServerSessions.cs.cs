@@ -16,6 +16,7 @@ namespace SureCheckServer.Packets
         {
             this.framework = framework;
             this.controller = new SessionsController(framework);
+            PipeRequest.AsLocalAgent(controller);
         }
 
         public SessionModel Post(IEnumerable<ToolStatus> tests, string sessionId = null, int launchPoint = 0)

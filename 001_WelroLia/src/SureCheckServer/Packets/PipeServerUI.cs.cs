@@ -15,6 +15,7 @@ namespace SureCheckServer.Packets
             this.mainWindow = mainWindow;
             this.userInterface = userInterface;
             this.controller = new UIController(mainWindow, userInterface);
+            PipeRequest.AsLocalAgent(controller);
         }
         public void ShowUI()
         {
