@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ToolFrameworkPackage;
 using Xunit;
@@ -29,6 +30,19 @@ namespace WelroLia.Tests
             Assert.Matches("^[A-Z0-9]{6}-[A-Z0-9]{6}-[A-Z0-9]{6}-[A-Z0-9]{6}$", failed.FailureId);
             Assert.Equal("0005", failed.ErrorCode);
             Assert.False(history.GetLastResult(new Guid("53A826D5-9440-4B66-8CAB-BF8A44956A7E")));
+        }
+
+        [Fact]
+        public void ALegacyHistoryFileIsMigratedOnceAndKeptAfterwards()
+        {
+            var platform = SystemInfo.Instance.Platform;
+            var start = new DateTime(2025, 5, 6, 7, 8, 9);
+            string legacy = platform.GetFullLogPath(string.Empty, ".json");
+            File.WriteAllText(legacy, "{\"Records\":[{\"Id\":\"9f8e8ee1-02f7-414f-87e0-24fc8798e6b7\",\"ToolName\":\"Disk Read Verify\",\"StartTime\":\"" + start.ToString("s") + "\",\"Result\":7}]}");
+
+            Assert.Contains(new History2(platform, SystemInfo.Instance, Started.Framework, string.Empty).Records, r => r.StartTime == start);
+            Assert.False(File.Exists(legacy));
+            Assert.Single(new History2(platform, SystemInfo.Instance, Started.Framework, string.Empty).Records, r => r.StartTime == start);
         }
     }
 }
