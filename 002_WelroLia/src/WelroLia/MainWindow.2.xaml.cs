@@ -149,7 +149,7 @@ namespace WelroLia
             });
             WcfService.Start();
             webHost = WebApiHost.Start(ToolFramework, Director.Instance, Settings, SystemInfo.Instance, SystemInfo.Instance,
-                () => Application.Current.MainWindow as IMainWindow, this);
+                () => Application.Current.Dispatcher.Invoke(() => Application.Current.MainWindow as IMainWindow), this);
         }
 
         /// <summary>   Waiting for all tools to load.  </summary>
