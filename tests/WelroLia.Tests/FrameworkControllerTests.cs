@@ -60,13 +60,15 @@ namespace WelroLia.Tests
         }
 
         [Fact]
-        public async Task FeedbackReachesTheSupportSiteAndEventsNeedAKnownLevel()
+        public async Task FeedbackAndFailureLookupsReachTheRemoteServicesAndEventsNeedAKnownLevel()
         {
             Assert.Equal(HttpStatusCode.Accepted, (await Api.Send("POST", "/api/sendfeedback?helpful=No&message=too%20slow")).Status);
             Assert.Contains("Comments=too%20slow", File.ReadAllText(Environment.GetEnvironmentVariable("REMOTE_SERVICES_LOG")));
             Assert.Equal(HttpStatusCode.Accepted, (await Api.Send("POST", "/api/sendevent?level=information&source=Page&eventId=100", "[\"x\"]")).Status);
             Assert.Equal(HttpStatusCode.BadRequest, (await Api.Send("POST", "/api/sendevent?level=loud&source=Page&eventId=100", "[\"x\"]")).Status);
             Assert.Matches(@"^\d+-\d+-\d+$", (await Api.Send("GET", "/api/passid/" + audioTone)).Body);
+            Assert.Equal(new[] { "http://127.0.0.1:48090/support/AB12CD-34EF56-GH78IJ-90KL12" },
+                CommodityTracking.GetSectionUrls("AB12CD-34EF56-GH78IJ-90KL12", SystemInfo.Instance, new Newtonsoft.Json.Linq.JObject()));
         }
     }
 }
