@@ -18,7 +18,7 @@ namespace HPDiags
     {
         public static IEnumerable<string> GetComputerSystemProductUuids()
         {
-            return new ToolFrameworkPackage.Wmi().Query(@"root\cimv2", "SELECT UUID FROM Win32_ComputerSystemProduct")
+            return ToolFrameworkPackage.SystemInfo.Instance.Platform.WmiHandle.Query(@"root\cimv2", "SELECT UUID FROM Win32_ComputerSystemProduct")
                 .Select(p => p.TryGetValue("UUID", out var uuid) ? uuid?.ToString() : null)
                 .Where(u => !string.IsNullOrEmpty(u)).ToList();
         }

@@ -76,17 +76,16 @@ namespace ToolFrameworkPackage
 
         public ITool Tool(Guid id) => ToolLoader.Context(id)?.Tool;
 
-        public IEnumerable<ToolStatus> GetToolStatus()
+        public IEnumerable<ToolStatus> GetToolStatus() => ToolLoader.Contexts().Select(StatusOf);
+
+        static ToolStatus StatusOf(ToolContext c) => new ToolStatus
         {
-            return ToolLoader.Contexts().Select(c => new ToolStatus
-            {
-                Id = c.Tool.Id,
-                Name = c.Tool.ToolName,
-                Instances = c.Tool.Instances,
-                State = c.State,
-                PercentComplete = c.PercentComplete
-            });
-        }
+            Id = c.Tool.Id,
+            Name = c.Tool.ToolName,
+            Instances = c.Tool.Instances,
+            State = c.State,
+            PercentComplete = c.PercentComplete
+        };
 
         /// <summary>
         /// Stages a loaded test that the director lets run beside those already staged.
@@ -142,7 +141,7 @@ namespace ToolFrameworkPackage
                 RemainingTime = remaining,
                 Timestamp = DateTime.Now.Ticks,
                 Unstaged = waiting,
-                Statuses = GetToolStatus().Where(t => ToolLoader.Context(t.Id).Staged || run.Any(c => c.Tool.Id == t.Id)).ToList()
+                Statuses = ToolLoader.Contexts().Where(c => c.Staged || run.Contains(c)).Select(StatusOf).ToList()
             };
         }
 

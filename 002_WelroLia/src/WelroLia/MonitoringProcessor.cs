@@ -14,11 +14,11 @@ namespace WelroLia
         private static readonly Guid smartCheckTest = new Guid("94b6e0d7-9193-4478-95ee-63c68953e262");
         private static readonly Guid batteryStatusTest = new Guid("b088469f-b159-4d7e-b4f9-0f1ed77a95aa");
 
-        public static string ProcessRecord(HistoryRecord record)
+        public static void ProcessRecord(HistoryRecord record)
         {
             if (record.Result != State.ExecutionFailed)
             {
-                return null;
+                return;
             }
             string errorSwitch = null;
             if (record.Id == smartCheckTest && CommandLine.SmartCheckTest)
@@ -33,7 +33,6 @@ namespace WelroLia
             {
                 Process.Start(Process.GetCurrentProcess().MainModule.FileName, errorSwitch);
             }
-            return errorSwitch;
         }
     }
 }
