@@ -115,7 +115,7 @@ namespace ToolFrameworkPackage
                     .Append("Product = ").Append(ceementSystem.Product).Append('\n')
                     .Append("BiosVersion = ").Append(ceementSystem.BiosVersion).Append('\n')
                     .Append("TestName = ").Append(r.ToolName).Append('\n')
-                    .Append(new HistoryRecord2(r).ToLog()).Append('\n');
+                    .Append((r as HistoryRecord2 ?? new HistoryRecord2(r)).ToLog()).Append('\n');
             }
             LogFiles.WriteWithMd5(platform, log.ToString(), cso, "CeeHistory.log");
         }
