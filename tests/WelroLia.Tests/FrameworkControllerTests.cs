@@ -29,7 +29,7 @@ namespace WelroLia.Tests
             Assert.Equal("false", (await Api.Send("PUT", "/api/stage/" + Guid.NewGuid())).Body);
             Assert.Equal("true", (await Api.Send("PUT", "/api/stage/" + audioTone)).Body);
             await Api.Send("PUT", "/api/execute");
-            for (int i = 0; i < 100 && Started.Framework.Executing; i++) Thread.Sleep(100);
+            Started.WaitWhileExecuting();
 
             Assert.EndsWith(": ExecutionPassed", (await Api.Send("GET", $"/api/logdata/{audioTone}/latest")).Body);
             Assert.Contains(audioTone, (await Api.Send("GET", "/api/history")).Body);
@@ -42,7 +42,7 @@ namespace WelroLia.Tests
             Assert.Equal(HttpStatusCode.Accepted, (await Api.Send("POST", "/api/login/agent7/CSO42")).Status);
             await Api.Send("PUT", "/api/stage/" + audioTone);
             await Api.Send("PUT", "/api/execute");
-            for (int i = 0; i < 100 && Started.Framework.Executing; i++) Thread.Sleep(100);
+            Started.WaitWhileExecuting();
 
             Assert.Contains("agent7", File.ReadAllText(SystemInfo.Instance.Platform.GetFullLogPath("CSO42", ".html")));
             Assert.Contains("\"CSO42\",\"" + audioTone, File.ReadAllText(SystemInfo.Instance.Platform.GetFullLogPath("CSO42", ".csv")));

@@ -21,7 +21,7 @@ namespace WelroLia.Tests
             var session = new SessionData { SessionId = Guid.NewGuid().ToString() };
 
             framework.Execute(session);
-            for (int i = 0; i < 300 && framework.Executing; i++) Thread.Sleep(100);
+            Started.WaitWhileExecuting();
 
             var records = framework.History.GetRecords(session).ToList();
             Assert.Equal(new[] { audioTone, webcam }.OrderBy(g => g), records.Select(r => r.Id).OrderBy(g => g));

@@ -17,7 +17,7 @@ namespace WelroLia.Tests
             Started.WaitIdle();
             Started.Framework.Stage(new System.Guid("8E2374D3-9406-41DE-A634-B9D0FA7803BD"));
             Started.Framework.Execute();
-            for (int i = 0; i < 100 && Started.Framework.Executing; i++) System.Threading.Thread.Sleep(100);
+            Started.WaitWhileExecuting();
             var latest = Started.Framework.History.Records.First();
             Assert.Contains(server.GetHistory(latest.StartTime.ToString("o")), r => r.Id == latest.Id);
         }

@@ -25,7 +25,7 @@ namespace WelroLia.Tests
                 form = Application.OpenForms.OfType<frmRALRIZOLog>().FirstOrDefault();
             }
             form.Invoke(new Action(() => work(form)));
-            for (int i = 0; i < 100 && Started.Framework.Executing; i++) Thread.Sleep(100);
+            Started.WaitWhileExecuting();
         }
 
         static T Control<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();

@@ -12,6 +12,12 @@ namespace WelroLia.Tests
         public static readonly ToolFramework Framework = Program.CreateFramework(out Settings);
         public static readonly Settings Settings;
 
+        /// <summary>Waits for the framework's run to end, 30 seconds at most.</summary>
+        public static void WaitWhileExecuting()
+        {
+            for (int i = 0; i < 300 && Framework.Executing; i++) Thread.Sleep(100);
+        }
+
         /// <summary>
         /// Waits until no session the web API started is waiting or running, and the session
         /// runner has unstaged the last one's tests.
