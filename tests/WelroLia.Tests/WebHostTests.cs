@@ -39,5 +39,17 @@ namespace WelroLia.Tests
                 Assert.Equal(HttpStatusCode.Unauthorized, (await server.CreateClient().GetAsync("/api/load")).StatusCode);
             }
         }
+
+        [Fact]
+        public async Task ResourceListsTheEmbeddedFilesOnlyForTheRegisteredAgent()
+        {
+            using (var server = Server())
+            {
+                var names = await Client(server).GetStringAsync("/api/resource");
+                Assert.Contains("Resources.index.html", names);
+                Assert.Contains("Resources.main.bundle.js", names);
+                Assert.Equal(HttpStatusCode.Unauthorized, (await server.CreateClient().GetAsync("/api/resource")).StatusCode);
+            }
+        }
     }
 }

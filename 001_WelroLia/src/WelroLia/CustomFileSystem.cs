@@ -23,8 +23,8 @@ namespace WelroLia
         /// </summary>
         private string TransformPath(string path)
         {
-            // A single character such as "/" is passed through untouched.
-            if (path.Length == 1)
+            // The root, "" or a single character such as "/", is passed through untouched.
+            if (path.Length <= 1)
                 return path;
             string dir = Path.GetDirectoryName(path);
             string file = Path.GetFileName(path);
