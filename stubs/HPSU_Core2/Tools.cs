@@ -1,9 +1,10 @@
 /*
  * Stand-in for the diagnostic tool plug-ins (the HPSU_Core2 tests) and the hardware they test.
  * Each test keeps the Id and name the program knows it by; Execute runs a small real check in ten
- * steps (drive tests read the drive or its folder, battery tests read the batteries' charge, the others
- * write and verify a memory buffer), reports progress, and stops as Cancelled when aborted. These
- * files are compiled into the program because the tests implement its ITool interface.
+ * steps, spread over the run's duration when one is given (drive tests read the drive or its
+ * folder, battery tests read the batteries' charge, the others write and verify a memory buffer),
+ * reports progress, and stops as Cancelled when aborted. These files are compiled into the
+ * program because the tests implement its ITool interface.
  */
 using System;
 using System.Collections.Generic;
@@ -55,6 +56,9 @@ namespace HPSU_Core2
             var state = State.ExecutionPassed;
             for (int step = 0; step < 10 && state == State.ExecutionPassed; step++)
             {
+                // With a duration, each step takes a tenth of it.
+                if (context.Duration.HasValue)
+                    context.Cancellation.WaitHandle.WaitOne(TimeSpan.FromTicks(context.Duration.Value.Ticks / 10));
                 if (context.Cancellation.IsCancellationRequested)
                 {
                     state = State.Cancelled;
@@ -127,7 +131,7 @@ namespace HPSU_Core2
     public class VideoShortMemoryTest : StandInTool { public VideoShortMemoryTest() : base("0699814C-9C5F-46AD-8C9D-A1C61A163F2B", "Video Memory Fast Check") { } }
     public class VideoExtendedMemoryTest : StandInTool { public VideoExtendedMemoryTest() : base("1B7B1766-3013-4C99-90C5-6AD8234988C8", "Video Extended Memory Check") { } }
     public class VideoPaletteTest : StandInTool { public VideoPaletteTest() : base("44AE378E-0FA4-456A-AE8F-F4A801202B79", "Video Palette Test") { } }
-    public class MediaStressWrapper : StandInTool { public MediaStressWrapper() : base("6D1F5E3A-2C47-4B8E-9A10-3E5B7C9D1F20", "Media Stress Test") { } }
+    public class MediaStressWrapper : StandInTool { public MediaStressWrapper() : base("AE9A0F31-A2F0-4F44-80AE-9153B908E611", "Media Stress Test") { } }
     public class BatteryLogicTest : BatteryTool { public BatteryLogicTest(List<IBattery> batteries) : base("A088469F-B159-4D7E-B4F9-0F1ED77A95AF", "Battery Check", batteries) { } }
     public class BatteryStatusTest : BatteryTool { public BatteryStatusTest(List<IBattery> batteries) : base("b088469f-b159-4d7e-b4f9-0f1ed77a95aa", "Battery Status Test", batteries) { } }
     public class ACPowerCheckCentennial : BatteryTool { public ACPowerCheckCentennial(ISystemInfo systemInfo, List<IBattery> batteries) : base("CE813C65-BFBE-4A52-9007-D8D9BE06C35D", "AC Power Check", batteries) { } }
@@ -142,7 +146,7 @@ namespace HPSU_Core2
     public class WirelessTest : StandInTool { public WirelessTest() : base("D67DF325-4835-4766-B35E-F65D92D8474E", "Wireless Test") { } }
     public class CPUStressComponentTest : StandInTool { public CPUStressComponentTest() : base("855CAF66-B69F-46E8-B9D1-4C1582494D19", "CPU Stress Test") { } }
     public class CPUStressComponentTestFast : StandInTool { public CPUStressComponentTestFast() : base("BC48B07E-3DFF-4256-9FBC-8A4E74BD503C", "Fast CPU Stress Test") { } }
-    public class UefiMemoryTest : StandInTool { public UefiMemoryTest() : base("7A3C2E91-58B4-4F06-8D2A-1B9E6C4F3A57", "Memory Test") { } }
+    public class UefiMemoryTest : StandInTool { public UefiMemoryTest() : base("BD100CBE-68C7-4B6C-99D3-AAB60E3F780E", "Memory Test") { } }
 
     /// <summary>Finds the drives to test: each ready fixed drive's root.</summary>
     public class StorageDiscovery : DriveTool, ILoadableTool

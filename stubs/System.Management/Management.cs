@@ -138,7 +138,30 @@ namespace System.Management
                         };
                     }
                     break;
+                case "win32_processor":
+                    var first = CpuTimes();
+                    Threading.Thread.Sleep(250);
+                    var second = CpuTimes();
+                    long total = second[0] - first[0], idle = second[1] - first[1];
+                    yield return new Dictionary<string, object> { { "LoadPercentage", total <= 0 ? 0 : (int)(100 * (total - idle) / total) } };
+                    break;
+                case "msacpi_thermalzonetemperature":
+                    foreach (var zone in Directory.Exists("/sys/class/thermal") ? Directory.GetDirectories("/sys/class/thermal", "thermal_zone*") : new string[0])
+                    {
+                        // Millidegrees Celsius on Linux, tenths of kelvin in WMI.
+                        if (long.TryParse(Read(Path.Combine(zone, "temp")), out long milli))
+                            yield return new Dictionary<string, object> { { "CurrentTemperature", (int)Math.Round(milli / 100.0 + 2731.5) } };
+                    }
+                    break;
             }
+        }
+
+        /// <summary>The processors' total and idle (with I/O wait) time from /proc/stat.</summary>
+        private static long[] CpuTimes()
+        {
+            var times = (Read("/proc/stat") ?? "cpu").Split('\n')[0].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                .Skip(1).Take(8).Select(long.Parse).ToArray();
+            return new[] { times.Sum(), times.Skip(3).Take(2).Sum() };
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -33,6 +34,32 @@ namespace WelroLia.Tests
 
             Assert.EndsWith(": ExecutionPassed", (await Api.Send("GET", $"/api/logdata/{audioTone}/latest")).Body);
             Assert.Contains(audioTone, (await Api.Send("GET", "/api/history")).Body);
+        }
+
+        [Fact]
+        public async Task AbortEndsTheRunningTestOfATimedRunAndCancelEndsTheRun()
+        {
+            const string webcam = "9dff918d-5180-4b7d-b2cd-e0d2b11d95e0";
+            Started.WaitIdle();
+            foreach (var stop in new[] { "abort", "cancel" })
+            {
+                await Api.Send("PUT", "/api/stage/" + audioTone);
+                await Api.Send("PUT", "/api/stage/" + webcam);
+                await Api.Send("PUT", "/api/execute/2000");
+                Thread.Sleep(500);
+                var status = (await Api.Send("GET", "/api/status")).Json();
+                Assert.True((bool)status["executing"]);
+                Assert.InRange((long)status["remainingTime"], 1, 1600);
+                await Api.Send("PUT", "/api/" + stop);
+                Thread.Sleep(stop == "abort" ? 2500 : 300);
+
+                status = (await Api.Send("GET", "/api/status")).Json();
+                Assert.False((bool)status["executing"]);
+                var states = status["statuses"].ToDictionary(s => (string)s["id"], s => (State)(int)s["state"]);
+                Assert.Equal(State.Cancelled, states[audioTone]);
+                Assert.Equal(stop == "abort" ? State.ExecutionPassed : State.ReadyToExecute, states[webcam]);
+            }
+            Started.Framework.UnStage(new Guid(webcam));
         }
 
         [Fact]
