@@ -18,7 +18,6 @@ namespace ToolFrameworkPackage
     {
         private readonly IPlatform platform;
         private readonly ILocalizedSystemInfo localizedSystemInfo;
-        private readonly ISystemInfo systemInfo;
         private readonly IEnumerable<ITool> tools;
         private readonly string agent;
         private readonly string cso;
@@ -28,7 +27,6 @@ namespace ToolFrameworkPackage
         {
             this.platform = platform;
             this.localizedSystemInfo = localizedSystemInfo;
-            this.systemInfo = systemInfo;
             this.tools = tools;
             this.agent = agent;
             this.cso = cso;
@@ -94,14 +92,12 @@ namespace ToolFrameworkPackage
     public class CEEmentLogger : ILogWriter
     {
         private readonly IPlatform platform;
-        private readonly ISystemInfo systemInfo;
         private readonly ICeementSystem ceementSystem;
         private readonly string cso;
 
         public CEEmentLogger(IPlatform platform, ISystemInfo systemInfo, ICeementSystem ceementSystem, string cso)
         {
             this.platform = platform;
-            this.systemInfo = systemInfo;
             this.ceementSystem = ceementSystem;
             this.cso = cso;
         }
