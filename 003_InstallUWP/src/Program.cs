@@ -43,16 +43,20 @@ namespace InstallUWP
                     proc.Arguments += string.Format("\"{0}\" ", argument);
                 }
                 // The runas verb needs UseShellExecute to raise the UAC prompt. Declining the
-                // prompt throws, which is caught here.
+                // prompt throws, which is caught here. The elevated copy does the install, and
+                // this one returns its exit code.
                 proc.Verb = "runas";
 
                 try
                 {
-                    Process.Start(proc);
+                    Process elevated = Process.Start(proc);
+                    elevated.WaitForExit();
+                    return elevated.ExitCode;
                 }
                 catch
                 {
                     Console.WriteLine("This application requires elevated credentials in order to operate correctly!");
+                    return -1;
                 }
             }
 
@@ -110,6 +114,12 @@ namespace InstallUWP
                     Thread.Sleep(1000);
                 }
                 Console.WriteLine("Finished!");
+
+                // Ending the pipeline rethrows what stopped it; a command that failed on its own
+                // leaves HadErrors set, and the install counts as failed.
+                powerShellInstance.EndInvoke(result);
+                if (powerShellInstance.HadErrors)
+                    return -1;
             }
 
             return 0;

@@ -88,7 +88,7 @@ namespace System.Diagnostics.Eventing.Reader
         public object Value { get; set; }
     }
 
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         public int Id { get; set; }
         public string ProviderName { get; set; }
@@ -96,6 +96,8 @@ namespace System.Diagnostics.Eventing.Reader
         public string Level { get; set; }
         public DateTime? TimeCreated { get; set; }
         public IList<EventProperty> Properties { get; set; } = new List<EventProperty>();
+
+        public void Dispose() { }
     }
 
     public class EventLogQuery

@@ -3,11 +3,13 @@
  * Add-ProvisionedAppxPackage and Add-AppxPackage, which exist only on Windows. It runs the
  * commands of a script one after another: each checks that its paths exist and records the
  * provisioned or installed package in a file (APPX_STANDIN_RECORD, else appx-packages.txt in the
- * user's local application data); a missing path is reported on the error output as the cmdlet
- * would, and the rest of the script still runs.
+ * user's local application data); a missing path or a package that is not a zip archive is
+ * reported on the error output as the cmdlet would, the rest of the script still runs, and
+ * HadErrors is set.
  */
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -28,14 +30,21 @@ namespace System.Management.Automation
             return this;
         }
 
+        public bool HadErrors { get; private set; }
+
         public IAsyncResult BeginInvoke()
         {
             return Task.Run(() =>
             {
                 foreach (var script in scripts)
                     foreach (var command in Parse(script))
-                        Run(command);
+                        if (!Run(command)) HadErrors = true;
             });
+        }
+
+        public void EndInvoke(IAsyncResult result)
+        {
+            ((Task)result).Wait();
         }
 
         public void Dispose()
@@ -46,7 +55,10 @@ namespace System.Management.Automation
             Environment.GetEnvironmentVariable("APPX_STANDIN_RECORD") ??
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "appx-packages.txt");
 
-        static void Run(List<string> command)
+        /// <summary>
+        /// Returns false when the command wrote an error.
+        /// </summary>
+        static bool Run(List<string> command)
         {
             var name = command[0];
             var parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -65,7 +77,7 @@ namespace System.Management.Automation
             else
             {
                 Console.Error.WriteLine($"{name} : The term '{name}' is not recognized as the name of a cmdlet.");
-                return;
+                return false;
             }
 
             foreach (var path in paths)
@@ -73,14 +85,27 @@ namespace System.Management.Automation
                 if (!parameters.TryGetValue(path, out var value) || !File.Exists(value))
                 {
                     Console.Error.WriteLine($"{name} : Cannot find path '{value}' because it does not exist.");
-                    return;
+                    return false;
                 }
+            }
+
+            // A package is a zip archive; any other file is refused as the deployment would be.
+            var package = parameters[paths[0]];
+            try
+            {
+                ZipFile.OpenRead(package).Dispose();
+            }
+            catch (InvalidDataException)
+            {
+                Console.Error.WriteLine($"{name} : Deployment failed. The package '{package}' is not a valid app package.");
+                return false;
             }
 
             var line = name.StartsWith("Add-Provisioned", StringComparison.OrdinalIgnoreCase)
                 ? $"Provisioned\t{parameters["PackagePath"]}\t{parameters["LicensePath"]}"
                 : $"Installed\t{parameters["Path"]}";
             File.AppendAllText(RecordFile, line + Environment.NewLine);
+            return true;
         }
 
         /// <summary>

@@ -36,6 +36,14 @@ namespace WelroLia.Tests
         }
 
         [Fact]
+        public void ALinkSwitchSetsOnlyTheSwitchOfItsOwnName()
+        {
+            Use("program", "dorlabex://unregister");
+            Assert.True((bool)Call("GetBoolParameterValue", "unregister"));
+            Assert.False((bool)Call("GetBoolParameterValue", "register"));
+        }
+
+        [Fact]
         public void AnUnknownSwitchMakesTheCommandLineInvalidAndSetsNothing()
         {
             Use("program", "-abo", "-bogus");

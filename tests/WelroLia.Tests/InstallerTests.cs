@@ -40,7 +40,8 @@ namespace WelroLia.Tests
             var folder = NewFolder();
             Directory.CreateDirectory(Path.Combine(folder, "packages"));
             File.WriteAllText(Path.Combine(folder, "packages", "app.appx"), "appx");
-            File.WriteAllText(Path.Combine(folder, "packages", "it's.msixbundle"), "bundle");
+            using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(folder, "packages", "it's.msixbundle"), System.IO.Compression.ZipArchiveMode.Create))
+                zip.CreateEntry("AppxMetadata/AppxBundleManifest.xml");
             File.WriteAllText(Path.Combine(folder, "packages", "licence.xml"), "<License/>");
             var record = Path.Combine(folder, "record.txt");
 
@@ -57,6 +58,19 @@ namespace WelroLia.Tests
         public void ReturnsMinusOneWithoutAPackage()
         {
             var folder = NewFolder();
+            File.WriteAllText(Path.Combine(folder, "licence.xml"), "<License/>");
+
+            var (exitCode, _) = RunInstaller(folder, Path.Combine(folder, "record.txt"));
+
+            Assert.Equal(windowsOrMono(-1), exitCode);
+            Assert.False(File.Exists(Path.Combine(folder, "record.txt")));
+        }
+
+        [Fact]
+        public void ReturnsMinusOneWhenThePackageCannotBeInstalled()
+        {
+            var folder = NewFolder();
+            File.WriteAllText(Path.Combine(folder, "app.msix"), "not a package");
             File.WriteAllText(Path.Combine(folder, "licence.xml"), "<License/>");
 
             var (exitCode, _) = RunInstaller(folder, Path.Combine(folder, "record.txt"));

@@ -12,7 +12,9 @@ namespace WelroLia.Tests
             var monitors = new MonitorsService();
             monitors.CreateTasks();
             monitors.CreateTasks();
+            SureCheck.Controllers.TaskScheduler.CreateTask("Monitor", "not a monitor", new Microsoft.Win32.TaskScheduler.Action[0], new Microsoft.Win32.TaskScheduler.Trigger[0], true);
             Assert.Equal(2, SureCheck.Controllers.TaskScheduler.GetTasks("Monitor-").Count());
+            SureCheck.Controllers.TaskScheduler.DeleteTask("Monitor");
             Assert.True(monitors.TasksAreEnabled());
 
             monitors.EnableTasks(false);

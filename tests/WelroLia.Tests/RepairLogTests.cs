@@ -46,9 +46,15 @@ namespace WelroLia.Tests
                 Control<TextBox>(form, "tboxRootCode").Text = "7";
                 Control<Button>(form, "btnSave").PerformClick();
             });
+            RunWithForm(form =>
+            {
+                Control<TextBox>(form, "tboxCompany").Text = "Second Co";
+                Control<Button>(form, "btnSave").PerformClick();
+            });
             string text = File.ReadAllText(log);
             Assert.Contains("\"Repair Co\"", text);
             Assert.Contains("\"12-7\"", text);
+            Assert.Contains("\"Second Co\"", text);
             Assert.Single(RALRIZOLogTool.Log.Rows.Cast<System.Data.DataRow>());
 
             new ClearRALRIZOLogTool().Execute(new ToolExecutionContext());

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -24,6 +26,26 @@ namespace WelroLia.Tests
             }
             Assert.Equal(new[] { 7, 7 }, read.Json()["status"]["statuses"].Select(s => (int)s["state"]));
             Assert.Equal(HttpStatusCode.Created, (await Api.Send("PUT", "/api/sessions/5e55a0b1-0000-4000-8000-000000000001?cancel=true")).Status);
+        }
+
+        [Fact]
+        public void LoggedSessionsComeBackAfterARestartAndSessionsAddedMeanwhileAreListed()
+        {
+            var log = new ToolFrameworkPackage.EventLogger("IXVEVO Diagnostics");
+            log.Information("Session", 133, "Session Test Results", "{\"Id\":\"restored\"}");
+            log.Information("Session", 133, "Session Test Results");
+            var runner = Activator.CreateInstance(typeof(SureCheck.Models.SessionModel).Assembly.GetType("SureCheck.Controllers.SessionRunner"), true);
+            IEnumerable<SureCheck.Models.SessionModel> Sessions() => (IEnumerable<SureCheck.Models.SessionModel>)runner.GetType().GetProperty("Sessions").GetValue(runner);
+            using ((IDisposable)runner)
+            {
+                Assert.Equal("restored", Sessions().Last().Id);
+                Parallel.For(0, 1000, i =>
+                {
+                    runner.GetType().GetMethod("AddSession").Invoke(runner, new object[] { new SureCheck.Models.SessionModel { Id = i.ToString() } });
+                    Assert.All(Sessions(), s => Assert.NotNull(s));
+                });
+                Assert.Equal(10, Sessions().Count());
+            }
         }
 
         [Fact]

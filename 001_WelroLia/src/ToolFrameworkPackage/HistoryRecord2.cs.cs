@@ -75,7 +75,7 @@ namespace ToolFrameworkPackage
             this.MetaDataType = record.MetaDataType;
             this.Result = record.Result;
             this.StartTime = record.StartTime;
-            this.StartTime = record.StartTime;
+            this.SessionData = record.SessionData;
             this.StopTime = record.StopTime;
             this.ToolName = record.ToolName;
             this.ToolVersion = record.ToolVersion;

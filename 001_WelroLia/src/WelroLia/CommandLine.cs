@@ -118,7 +118,7 @@ namespace WelroLia
                 }
             }
 
-            customProtocolParameter = customProtocolParameters.FirstOrDefault(a => a.Contains(param, StringComparison.InvariantCultureIgnoreCase));
+            customProtocolParameter = customProtocolParameters.FirstOrDefault(a => a.Equals(param, StringComparison.InvariantCultureIgnoreCase));
             if (customProtocolParameter != null)
             {
                 return true;
@@ -202,7 +202,8 @@ namespace WelroLia
                 return new string[0];
             }
 
-            if (value.Equals("dorlabex:", StringComparison.InvariantCultureIgnoreCase) || value.Equals("dorlabex:///", StringComparison.InvariantCultureIgnoreCase))
+            if (value.Equals("dorlabex:", StringComparison.InvariantCultureIgnoreCase) || value.Equals("dorlabex:///", StringComparison.InvariantCultureIgnoreCase)
+                || !value.StartsWith("dorlabex://", StringComparison.InvariantCultureIgnoreCase))
             {
                 return new string[0];
             }

@@ -252,7 +252,7 @@ namespace WelroLia
 
             // Only records that started at or after the application start time count, so runs from
             // earlier sessions do not set the states shown here.
-            var history = framework.History?.Records.Where(r => r.StartTime >= start);
+            var history = framework.History?.Records.Where(r => r.StartTime >= start) ?? Enumerable.Empty<HistoryRecord>();
             var unstaged = framework.GetStatus().Unstaged;
             var listOfGroups = new List<ITestGroupComponent>();
 
@@ -317,7 +317,7 @@ namespace WelroLia
             if (framework == null || director == null)
                 return BadRequest("framework.Director is null");
             List<string> guids = new List<string>();
-            foreach(var tg in director.ToolGroups())
+            foreach(var tg in director.ToolGroups() ?? Enumerable.Empty<IToolGroup>())
             {
                 if (tg?.Tools != null)
                 {
@@ -455,7 +455,7 @@ namespace WelroLia
             }
             // A record is included only if it both starts at or after "from" and stops at or
             // before "to". A run that overlaps either bound is left out.
-            var records = framework.History?.Records.Where(history => history.Id == id && history.StartTime >= start && history.StopTime <= finish);
+            var records = framework.History?.Records.Where(history => history.Id == id && history.StartTime >= start && history.StopTime <= finish) ?? Enumerable.Empty<HistoryRecord>();
             var logs = CreateLogs(records);
             return Ok(logs);
         }
@@ -477,7 +477,7 @@ namespace WelroLia
             }
             // The instance is compared exactly as given in the route, with no URL decoding and no
             // case folding.
-            var records = framework.History?.Records.Where(history => history.Id == id && history.Instance == instance && history.StartTime >= start && history.StopTime <= finish);
+            var records = framework.History?.Records.Where(history => history.Id == id && history.Instance == instance && history.StartTime >= start && history.StopTime <= finish) ?? Enumerable.Empty<HistoryRecord>();
             var logs = CreateLogs(records);
             return Ok(logs);
         }
@@ -678,6 +678,7 @@ namespace WelroLia
             if (qrCode == null)
                 return BadRequest("Cannot create qr code image");
             var qrCodeImageString = ImageToString(qrCode);
+            qrCode.Dispose();
             if (String.IsNullOrEmpty(qrCodeImageString))
                 return BadRequest("Cannot create qr code image string");
             // The image is returned as a data URI with a GIF MIME type, matching the format
@@ -702,10 +703,10 @@ namespace WelroLia
         private bool IsValidFailureIdFormat(string failureId)
         {
             // Four blocks of exactly six uppercase letters or digits, joined by hyphens, for
-            // example "AB12CD-34EF56-GH78IJ-90KL12". The pattern has no anchors, so longer input
-            // that contains such a run also passes.
+            // example "AB12CD-34EF56-GH78IJ-90KL12". The pattern is anchored, so the whole id must
+            // have that form.
             const string block = "[A-Z0-9]{6,6}";
-            return new Regex(string.Format("{0}-{0}-{0}-{0}", block)).Match(failureId).Success;
+            return new Regex(string.Format("^{0}-{0}-{0}-{0}$", block)).Match(failureId).Success;
         }
 
         private string GetWarrantyCodeUrl(string failureId, string testId)

@@ -224,7 +224,7 @@ namespace SureCheck
 
                     if (showUserInterface)
                     {
-                        splashScreen.Close(new TimeSpan(1000));
+                        splashScreen.Close(TimeSpan.FromSeconds(1));
 
                         Current.Dispatcher.Invoke(() =>
                         {

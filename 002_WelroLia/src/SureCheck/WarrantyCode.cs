@@ -33,11 +33,11 @@ namespace SureCheck
             // Exactly four characters from a–z or digits, so uppercase fails:
             // "ab12-cd34-ef56-gh78" matches, "AB12-cd34-ef56-gh78" does not.
             var quad = @"[a-z\d]{4,4}";
-            string pattern = string.Format(@"{0}-{0}-{0}-{0}", quad);
+            string pattern = string.Format(@"^{0}-{0}-{0}-{0}$", quad);
 
             var regex = new Regex(pattern);
-            // The pattern has no anchors, so a match anywhere in a longer string succeeds; a null
-            // id makes Match throw ArgumentNullException.
+            // The pattern is anchored, so the whole id must match; a null id makes Match throw
+            // ArgumentNullException.
             var match = regex.Match(failureId);
 
             return match.Success;

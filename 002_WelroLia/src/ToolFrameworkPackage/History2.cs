@@ -139,7 +139,7 @@ namespace ToolFrameworkPackage
                 }
 
                 // A SessionId that is not a GUID throws here and the empty list is returned; a
-                // record whose id fails to parse ends the scan with the matches found so far.
+                // record whose id fails to parse is passed over.
                 Guid id = new Guid(sessionContext.SessionId);
 
                 foreach (HistoryRecord2 record in this.records)
@@ -148,9 +148,7 @@ namespace ToolFrameworkPackage
                     {
                         // Comparing parsed Guids makes ids that differ only in letter case still
                         // match.
-                        Guid recordId = new Guid(record.SessionData.SessionId);
-
-                        if ((recordId == id) && (record.SessionData.LaunchPoint == sessionContext.LaunchPoint))
+                        if (Guid.TryParse(record.SessionData.SessionId, out Guid recordId) && (recordId == id) && (record.SessionData.LaunchPoint == sessionContext.LaunchPoint))
                         {
                             records.Add(record);
                         }
@@ -353,7 +351,7 @@ namespace ToolFrameworkPackage
 
         private IEnumerable<HistoryRecord2> CreateNewRecords(IEnumerable<ITestResult> results, ISessionContext session = null)
         {
-            IEnumerable<HistoryRecord2> newRecords = results.Select(res => CreateNewRecord(res, session));
+            IEnumerable<HistoryRecord2> newRecords = results.Select(res => CreateNewRecord(res, session)).ToList();
             records.AddRange(newRecords);
             return newRecords;
         }

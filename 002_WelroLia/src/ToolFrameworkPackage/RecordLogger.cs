@@ -195,7 +195,7 @@ namespace ToolFrameworkPackage
             if (rk != null)
             {
                 rk.SetValue("MaxSize", maxSize);
-                Registry.LocalMachine.Close();
+                rk.Close();
             }
         }
 
@@ -206,11 +206,12 @@ namespace ToolFrameworkPackage
                 return;
             }
 
-            EventLog eventLog = new EventLog(logName);
-
-            if (flowAction != eventLog.OverflowAction)
+            using (EventLog eventLog = new EventLog(logName))
             {
-                eventLog.ModifyOverflowPolicy(flowAction, retentionDays);
+                if (flowAction != eventLog.OverflowAction)
+                {
+                    eventLog.ModifyOverflowPolicy(flowAction, retentionDays);
+                }
             }
         }
 

@@ -170,22 +170,31 @@ namespace WelroLia
         {
             // Discovery and the default load run only while the flag is false; a repeated call
             // goes straight to the repair-mode check.
-            if (!ToolsAreLoaded)
+            try
             {
-                // Director.Tools is read only after discovery has completed.
-                await DiscoveryTask;
-				await UserInterface.ToolFramework.ToolLoader.Load(UserInterface.ToolFramework.Director.Tools);
-			}
+                if (!ToolsAreLoaded)
+                {
+                    // Director.Tools is read only after discovery has completed.
+                    await DiscoveryTask;
+                    await UserInterface.ToolFramework.ToolLoader.Load(UserInterface.ToolFramework.Director.Tools);
+                }
 
-            // In repair mode, tools are also loaded from Settings.SearchPaths after the discovered
-            // tools, on every call.
-            if (UserInterface.Settings.RepairMode)
-            {
-                await UserInterface.ToolFramework.ToolLoader.Load(UserInterface.Settings.SearchPaths);
+                // In repair mode, tools are also loaded from Settings.SearchPaths after the
+                // discovered tools, on every call.
+                if (UserInterface.Settings.RepairMode)
+                {
+                    await UserInterface.ToolFramework.ToolLoader.Load(UserInterface.Settings.SearchPaths);
+                }
             }
-                        
+            catch (Exception e)
+            {
+                // A failed discovery or load is reported through the framework, and the waiters
+                // still resume below instead of waiting forever.
+                ToolFramework.FireExceptionRaised("UserInterface", e.Message);
+            }
+
             // Set last, so waiters resume only after both the discovered load and the repair-mode
-            // load have finished.
+            // load have finished or failed.
             ToolsAreLoaded = true;
           
         }

@@ -129,7 +129,6 @@ namespace WelroLia {
             if (WindowState != WindowState.Maximized) {
                 recentWindowState = WindowState;
             }
-            recentWindowState = WindowState;
             WindowState = WindowState.Normal;
             WindowStyle = WindowStyle.None;
             ResizeMode = ResizeMode.NoResize;
@@ -206,7 +205,7 @@ namespace WelroLia {
         internal void Shutdown() {
             if (shutdown == null) {
                 shutdown = new Shuttingdown(Director.Instance, this) {
-                    Owner = this.TemplatedParent as Window
+                    Owner = this
                 };
             }
             shutdown.ShowDialog();
@@ -475,7 +474,6 @@ namespace WelroLia {
                 if (WindowState != WindowState.Maximized) {
                     recentWindowState = WindowState;
                 }
-                recentWindowState = WindowState;
                 WindowState = WindowState.Normal;
                 WindowStyle = WindowStyle.None;
                 ResizeMode = ResizeMode.NoResize;
@@ -534,7 +532,7 @@ namespace WelroLia {
             
             string styles = "<style>";
             styles += GetStringFromResource(this, "styles.bundle.css").
-                Replace("/*","<!--").Replace("*/", "-->").Replace("}", "}" + Environment.NewLine);
+                Replace("}", "}" + Environment.NewLine);
             styles += "</style></head>";
 
             // The bundles are joined in the order inline, polyfills, scripts, main, the same order
@@ -577,6 +575,8 @@ namespace WelroLia {
             {
                 File.Delete(indexHtmlFile);
             }
+            // The empty file GetTempFileName made goes too.
+            File.Delete(Path.ChangeExtension(indexHtmlFile, null));
             WebSiteLoaded = true;
         }
 

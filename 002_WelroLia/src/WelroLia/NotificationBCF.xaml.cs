@@ -49,9 +49,8 @@ namespace WelroLia
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            e.Cancel = true;
+            // The window is already closing, so it is only hidden here and then closes.
             this.Hide();
-            this.Close();
         }
     }
 }

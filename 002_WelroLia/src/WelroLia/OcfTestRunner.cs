@@ -377,10 +377,10 @@ namespace WelroLia
         /// <param name="tests"></param>
         private static void InitializeTestsAsync(IEnumerable<TestToRun> tests)
         {
-            // testIndex restarts at 0 on every call, so each group's first test gets action index
-            // 0. With several groups enabled, progressList holds several entries per index, which
-            // is why later lookups go by Id and take the first entry with a matching Id.
-            int testIndex = 0;
+            // testIndex goes on from the actions earlier groups added, so every test of every
+            // enabled group gets its own action index. Later lookups go by Id and take the first
+            // entry with a matching Id.
+            int testIndex = progressList.Count;
             foreach (TestToRun test in tests)
             {
                 // The dictionary key is the full culture string from UILanguageFromThread, such as
@@ -455,8 +455,8 @@ namespace WelroLia
             // loop until execution starts
             ToolFrameworkPackage.Status status;
             // Start-up poll: once a second, until the status list holds at least as many entries
-            // as the group passed in (four for the fast system group) and every entry has a
-            // non-empty Name. A poll that returns no session or no status simply loops again.
+            // as tests were posted and every entry has a non-empty Name. A poll that returns no
+            // session or no status simply loops again.
             while (true)
             {
                 Task.Delay(1000).Wait();
@@ -464,7 +464,7 @@ namespace WelroLia
                 status = session?.Status;
                 if (status != null && status.Statuses != null)
                 {
-                    if (status.Statuses.Count >= tests.Count())
+                    if (status.Statuses.Count >= applicableTests.Count)
                     {
                         if (!status.Statuses.Any(s => string.IsNullOrEmpty(s.Name)))
                         {
@@ -633,7 +633,7 @@ namespace WelroLia
                 // A drive counts as tested when any instance string reported by the service
                 // contains its model text. It then gets the tool's code and result id. Other
                 // drives get "-" and NotRun.
-                if (toolStatus.Instances.FirstOrDefault(i => i.Contains(stateDataResultHdd.Model)) != null)
+                if (toolStatus.Instances?.FirstOrDefault(i => stateDataResultHdd.Model != null && i.Contains(stateDataResultHdd.Model)) != null)
                 {
                     // hardware was executed
                     stateDataHandler.AddActionResult(actionId, resultCode, actionResultName, resultId);
@@ -1263,19 +1263,17 @@ namespace WelroLia
 
         private static void LogEventWarning(EventLoggerInstanceId instanceId, string message)
         {
-            // Writes through the same Information call and arguments as LogEventInformation, with
-            // only the instance id and message differing.
+            // Writes the same arguments as LogEventInformation, at warning level.
             EventLogger logger = new EventLogger("HP Diagnostics");
-            logger.Information(eventLoggerSource, (long)instanceId,
+            logger.Warning(eventLoggerSource, (long)instanceId,
                 message, string.Join(" ", Environment.GetCommandLineArgs()));
         }
 
         private static void LogEventError(EventLoggerInstanceId instanceId, string message)
         {
-            // Writes through the same Information call and arguments as LogEventInformation, with
-            // only the instance id and message differing.
+            // Writes the same arguments as LogEventInformation, at error level.
             EventLogger logger = new EventLogger("HP Diagnostics");
-            logger.Information(eventLoggerSource, (long)instanceId,
+            logger.Error(eventLoggerSource, (long)instanceId,
                 message, string.Join(" ", Environment.GetCommandLineArgs()));
         }
 

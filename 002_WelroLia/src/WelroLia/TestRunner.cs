@@ -212,7 +212,7 @@ namespace WelroLia
             // Each call opens a new logger and passes the message followed by the whole command
             // line as insertion strings, with the instance ID cast to long as the event ID.
             var logger = new EventLogger("HP Diagnostics");
-            logger.Information(eventLoggerSource, (long)instanceId, new[] { message, string.Join(" ", Environment.GetCommandLineArgs()) });
+            logger.Error(eventLoggerSource, (long)instanceId, new[] { message, string.Join(" ", Environment.GetCommandLineArgs()) });
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace WelroLia
         private static void LogEventWarning(EventLoggerInstanceId instanceId, string message)
         {
             var logger = new EventLogger("HP Diagnostics");
-            logger.Information(eventLoggerSource, (long)instanceId, new[] { message, string.Join(" ", Environment.GetCommandLineArgs()) });
+            logger.Warning(eventLoggerSource, (long)instanceId, new[] { message, string.Join(" ", Environment.GetCommandLineArgs()) });
         }
 
         /// <summary>
@@ -280,10 +280,10 @@ namespace WelroLia
                 return Enumerable.Empty<ToolStatus>();
             }
 
-            // Split keeps empty entries, so a doubled or trailing comma yields an empty string and
-            // new Guid throws FormatException. Only Id is set, so a skipped test from this list is
-            // logged by its ID.
-            return commaSeparatedIds.Split(',').Select((t) =>
+            // Empty entries from a doubled or trailing comma are dropped; an id that is not a GUID
+            // still makes new Guid throw FormatException. Only Id is set, so a skipped test from
+            // this list is logged by its ID.
+            return commaSeparatedIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select((t) =>
             {
                 return new ToolStatus() { Id = new System.Guid(t) };
             });

@@ -37,7 +37,7 @@ namespace WelroLia
             // Rows.Add throws if the table has fewer than ten columns, so column order must match
             // these values. Issue and root codes are joined with a hyphen, so "12" and "7" become
             // "12-7".
-            dt.Rows.Add(DateTime.Now.ToString("dd-MMM-yyyy"), DateTime.Now.ToString("hh:mm:ss"), tboxCompany.Text, tboxDescription.Text, tboxError.Text, tboxSKN.Text, String.Concat(tboxIssueCode.Text, "-", tboxRootCode.Text),  String.Concat(dtArrival.Value.ToString("dd-MMM-yyyy")), dtArrival.Value.ToString("hh:mm:ss"), tboxMALLoan.Text);
+            dt.Rows.Add(DateTime.Now.ToString("dd-MMM-yyyy"), DateTime.Now.ToString("HH:mm:ss"), tboxCompany.Text, tboxDescription.Text, tboxError.Text, tboxSKN.Text, String.Concat(tboxIssueCode.Text, "-", tboxRootCode.Text),  String.Concat(dtArrival.Value.ToString("dd-MMM-yyyy")), dtArrival.Value.ToString("HH:mm:ss"), tboxMALLoan.Text);
         }
 
         private void frmRALRIZOLog_Load_1(object sender, EventArgs e)
@@ -52,26 +52,27 @@ namespace WelroLia
             {
                 this.ValidateChildren();
 
-                // The file is named by calendar day. StreamWriter without an append flag replaces
-                // any file already saved under that name earlier the same day.
+                // The file is named by calendar day. Each save is appended, so fixes saved earlier
+                // the same day stay in it.
                 string log = Path.Combine(ToolFrameworkPackage.Settings.Current.RepairLogFolder, String.Concat(DateTime.Now.ToString("dd-MMM-yyyy"), "_manual_fix_log.txt"));
-                System.IO.StreamWriter file = new System.IO.StreamWriter(log);
-
-                file.WriteLine("ROOT_CAUSE_CODES_VARIABLE_CSV_INPUT,1,OF");
-                this.ClearTable();
-                foreach (DataRow dr in dt.Rows)
+                using (System.IO.StreamWriter file = new System.IO.StreamWriter(log, true))
                 {
-                    var line = "";
-                    for (int i = 0; i < dt.Columns.Count; i++)
+                    file.WriteLine("ROOT_CAUSE_CODES_VARIABLE_CSV_INPUT,1,OF");
+                    this.ClearTable();
+                    foreach (DataRow dr in dt.Rows)
                     {
-                        // Each value is quoted and followed by a comma and line break, so a row
-                        // becomes one value per line, and WriteLine adds an empty line after it.
-                        line = String.Concat(line, "\"", dr[i], "\", \r\n");
+                        var line = "";
+                        for (int i = 0; i < dt.Columns.Count; i++)
+                        {
+                            // Each value is quoted and followed by a comma and line break, so a row
+                            // becomes one value per line, and WriteLine adds an empty line after it.
+                            line = String.Concat(line, "\"", dr[i], "\", \r\n");
+                        }
+                        file.WriteLine(line);
                     }
-                    file.WriteLine(line);
-                }
 
-                file.Close();
+                    file.Close();
+                }
 
                 this.Close();
             }

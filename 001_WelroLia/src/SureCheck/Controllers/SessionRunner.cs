@@ -55,7 +55,11 @@ namespace SureCheck.Controllers
 
                 // A null Status marks a session that has not yet been picked up, so sessions run
                 // in the order they were added.
-                SessionModel session = sessions.FirstOrDefault(s => s.Status == null);
+                SessionModel session;
+                lock (sessions)
+                {
+                    session = sessions.FirstOrDefault(s => s.Status == null);
+                }
                 if (session == null)
                 {
                     await Task.Delay(1000);
@@ -72,6 +76,8 @@ namespace SureCheck.Controllers
                 UnstageAll();
                 StageSession(session);
                 runningSession = session;
+                // The start-up grace period counts from here, not from when the session was queued.
+                session.StartTime = DateTime.Now;
                 Framework.Execute(session.SessionData);
                 // runningSession is set before this call and cleared after it; CancelSession only
                 // acts while it is set.
@@ -85,11 +91,26 @@ namespace SureCheck.Controllers
             }
         }
 
-        public IEnumerable<SessionModel> Sessions => sessions;
+        /// <summary>
+        /// A copy taken under the lock, so callers can enumerate it while sessions are added.
+        /// </summary>
+        public IEnumerable<SessionModel> Sessions
+        {
+            get
+            {
+                lock (sessions)
+                {
+                    return sessions.ToList();
+                }
+            }
+        }
 
         public SessionModel GetSession(string id)
         {
-            return sessions.FirstOrDefault(s => s.Id == id);
+            lock (sessions)
+            {
+                return sessions.FirstOrDefault(s => s.Id == id);
+            }
         }
 
         public void CancelSession(SessionModel session)
@@ -106,12 +127,15 @@ namespace SureCheck.Controllers
         {
             // Removing from index 0 evicts the oldest entry, even when it is still queued or
             // running.
-            while (sessions.Count() >= maxNumberOfSessions)
+            lock (sessions)
             {
-                sessions.RemoveAt(0);
-            }
+                while (sessions.Count() >= maxNumberOfSessions)
+                {
+                    sessions.RemoveAt(0);
+                }
 
-            sessions.Add(session);
+                sessions.Add(session);
+            }
         }
 
         public void Dispose()
@@ -184,12 +208,12 @@ namespace SureCheck.Controllers
                 }
 
                 Status status = Framework.GetStatus();
-                // A null status keeps the previous value on the session.
+                // A null status keeps the previous value on the session, and polling goes on.
                 if (status != null)
                 {
                     session.Status = status;
                 }
-                if (!SessionIsExecuting(status, session))
+                if (status != null && !SessionIsExecuting(status, session))
                 {
                     return;
                 }
@@ -229,8 +253,8 @@ namespace SureCheck.Controllers
         static private bool TestsAreExecuting(Status status)
         {
             // Cancelling counts as busy so a new session does not start while the old one winds
-            // down.
-            return status.Executing || status.Cancelling;
+            // down. A null status counts as idle.
+            return status != null && (status.Executing || status.Cancelling);
         }
 
         /// <summary>
@@ -265,8 +289,9 @@ namespace SureCheck.Controllers
             try
             {
                 // Reads newest first, then reverses so the list is oldest first, matching
-                // AddSession's order. Any failure yields an empty list.
-                return GetEventRecords("IXVEVO Diagnostics", "*[System/Provider[@Name='Session']][System/EventID=133]", maxNumberOfSessions).Select(r => GetSession(r)).Reverse().ToList();
+                // AddSession's order. Records that hold no session are left out, and each record
+                // is disposed once read. Any failure yields an empty list.
+                return GetEventRecords("IXVEVO Diagnostics", "*[System/Provider[@Name='Session']][System/EventID=133]", maxNumberOfSessions).Select(r => { using (r) return GetSession(r); }).Where(s => s != null).Reverse().ToList();
             }
             catch (Exception e)
             {
@@ -283,7 +308,7 @@ namespace SureCheck.Controllers
 
         static private SessionModel GetSession(EventRecord eventRecord)
         {
-            // Records without a second property map to null, and those nulls stay in the list.
+            // Records without a second property map to null; RestoreSessions drops them.
             if (eventRecord == null || eventRecord.Properties.Count < 2)
             {
                 return null;
@@ -298,9 +323,8 @@ namespace SureCheck.Controllers
             using (EventLogReader reader = new EventLogReader(queryObject))
             {
                 EventRecord eventRecord;
-                // The count is checked after ReadEvent, so one extra record is read but not
-                // yielded.
-                while ((eventRecord = reader.ReadEvent()) != null && count-- > 0)
+                // The count is checked before ReadEvent, so no record past it is read.
+                while (count-- > 0 && (eventRecord = reader.ReadEvent()) != null)
                 {
                     yield return eventRecord;
                 }
@@ -309,7 +333,8 @@ namespace SureCheck.Controllers
 
         private IEnumerable<ITool> GetSupportedTools()
         {
-            foreach (IToolGroup group in Framework.Director.ToolGroups())
+            // Before the tools are loaded there are no groups, so nothing is supported.
+            foreach (IToolGroup group in Framework.Director.ToolGroups() ?? Enumerable.Empty<IToolGroup>())
             {
                 // Only tools whose ExPreInstall returns true count as supported.
                 foreach (ITool tool in group.Tools.Where(t => t.ExPreInstall()))

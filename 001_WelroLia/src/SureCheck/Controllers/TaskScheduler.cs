@@ -28,9 +28,8 @@ namespace SureCheck.Controllers
         {
             using (TaskService ts = new TaskService())
             {
-                // The prefix goes into a regex without escaping, and the trailing "*" repeats its
-                // last character, so for "ab" the pattern is ^ab*, which matches "a" too.
-                return ts.FindAllTasks(new System.Text.RegularExpressions.Regex("^" + namePrefix + "*"), true);
+                // The prefix is escaped, so only names that start with it literally match.
+                return ts.FindAllTasks(new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(namePrefix)), true);
             }
         }
 
@@ -38,9 +37,8 @@ namespace SureCheck.Controllers
         {
             using (TaskService ts = new TaskService())
             {
-                // Same pattern as GetTasks, so it can delete more tasks than the literal prefix
-                // would suggest.
-                Task[] tasks = ts.FindAllTasks(new System.Text.RegularExpressions.Regex("^" + namePrefix + "*"), true);
+                // Same pattern as GetTasks, so only tasks whose names start with the prefix go.
+                Task[] tasks = ts.FindAllTasks(new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(namePrefix)), true);
 
                 // False means nothing matched; true means each match was deleted.
                 if (!tasks.Any())

@@ -471,18 +471,20 @@ namespace SureCheck.Controllers
 
         /// <summary>
         /// Lazily reads every operational-log event whose data matches the task path; the reader
-        /// stays open until enumeration ends.
+        /// stays open until enumeration ends and is disposed then.
         /// </summary>
         static IEnumerable<EventRecord> GetEventRecords(string taskName)
         {
             string query = $"*[EventData[Data='{taskName}']]";
             EventLogQuery eventsQuery = new EventLogQuery("Microsoft-Windows-TaskScheduler/Operational", PathType.LogName, query);
-            EventLogReader logReader = new EventLogReader(eventsQuery);
-            EventRecord record = logReader.ReadEvent();
-            while (record != null)
+            using (EventLogReader logReader = new EventLogReader(eventsQuery))
             {
-                yield return record;
-                record = logReader.ReadEvent();
+                EventRecord record = logReader.ReadEvent();
+                while (record != null)
+                {
+                    yield return record;
+                    record = logReader.ReadEvent();
+                }
             }
         }
     }

@@ -18,7 +18,14 @@ namespace SureCheck.WcfService
                 new NetNamedPipeBinding(),
                 new EndpointAddress("net.pipe://localhost/PipeFramework"));
 
-        static IFrameworkService pipeProxy = pipeFactory.CreateChannel();
+        static IFrameworkService channel = pipeFactory.CreateChannel();
+
+        /// <summary>
+        /// A channel that a failed call left faulted is replaced, so later calls can go through.
+        /// </summary>
+        static IFrameworkService pipeProxy => ((ICommunicationObject)channel).State == CommunicationState.Faulted
+            ? (channel = pipeFactory.CreateChannel())
+            : channel;
 
         public static IEnumerable<string> GetSupportedTests()
         {

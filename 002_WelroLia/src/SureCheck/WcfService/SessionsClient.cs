@@ -17,7 +17,14 @@ namespace SureCheck.WcfService
                 new NetNamedPipeBinding(),
                 new EndpointAddress("net.pipe://localhost/PipeSessions"));
 
-        static ISessionsService pipeProxy = pipeFactory.CreateChannel();
+        static ISessionsService channel = pipeFactory.CreateChannel();
+
+        /// <summary>
+        /// A channel that a failed call left faulted is replaced, so later calls can go through.
+        /// </summary>
+        static ISessionsService pipeProxy => ((ICommunicationObject)channel).State == CommunicationState.Faulted
+            ? (channel = pipeFactory.CreateChannel())
+            : channel;
 
         public static IEnumerable<SessionModel> Get()
         {

@@ -14,7 +14,14 @@ namespace SureCheck.WcfService
                 new NetNamedPipeBinding(),
                 new EndpointAddress("net.pipe://localhost/PipeUI"));
 
-        static IUIService pipeProxy = pipeFactory.CreateChannel();
+        static IUIService channel = pipeFactory.CreateChannel();
+
+        /// <summary>
+        /// A channel that a failed call left faulted is replaced, so later calls can go through.
+        /// </summary>
+        static IUIService pipeProxy => ((ICommunicationObject)channel).State == CommunicationState.Faulted
+            ? (channel = pipeFactory.CreateChannel())
+            : channel;
 
         public static void ShowUI()
         {

@@ -134,8 +134,7 @@ namespace WelroLia.Security
             // Only a File union holds a WINTRUST_FILE_INFO that may own a subject GUID.
             if( this.dwUnionChoice == UnionChoice.File )
             {
-                WINTRUST_FILE_INFO info = new WINTRUST_FILE_INFO();
-                Marshal.PtrToStructure( this.pFile, info );
+                WINTRUST_FILE_INFO info = (WINTRUST_FILE_INFO) Marshal.PtrToStructure( this.pFile, typeof( WINTRUST_FILE_INFO ) );
                 info.Dispose();
                 // Releases the native path string inside the marshaled copy before the block
                 // itself is freed.
