@@ -32,7 +32,7 @@ namespace WelroLia.Tests
         public void LoggedSessionsComeBackAfterARestartAndSessionsAddedMeanwhileAreListed()
         {
             var log = new ToolFrameworkPackage.EventLogger("IXVEVO Diagnostics");
-            log.Information("Session", 133, "Session Test Results", "{\"Id\":\"restored\"}");
+            log.Information("Session", 133, "Session Test Results", "{\"Id\":\"restored\",\"Status\":{}}");
             log.Information("Session", 133, "Session Test Results");
             var runner = Activator.CreateInstance(typeof(SureCheck.Models.SessionModel).Assembly.GetType("SureCheck.Controllers.SessionRunner"), true);
             IEnumerable<SureCheck.Models.SessionModel> Sessions() => (IEnumerable<SureCheck.Models.SessionModel>)runner.GetType().GetProperty("Sessions").GetValue(runner);
