@@ -1,6 +1,6 @@
 /*
  * Reads the supported test names and the test history from the framework named pipe through one
- * proxy shared by all calls. History arrives as a JSON string and is deserialized with
+ * proxy shared by all calls, replaced when a failed call leaves it faulted. History arrives as a JSON string and is deserialized with
  * Newtonsoft.Json.
  */
 using System;
@@ -19,13 +19,7 @@ namespace SureCheck.WcfService
                 new EndpointAddress("net.pipe://localhost/PipeFramework"));
 
         static IFrameworkService channel = pipeFactory.CreateChannel();
-
-        /// <summary>
-        /// A channel that a failed call left faulted is replaced, so later calls can go through.
-        /// </summary>
-        static IFrameworkService pipeProxy => ((ICommunicationObject)channel).State == CommunicationState.Faulted
-            ? (channel = pipeFactory.CreateChannel())
-            : channel;
+        static IFrameworkService pipeProxy => WcfService.Usable(pipeFactory, ref channel);
 
         public static IEnumerable<string> GetSupportedTests()
         {

@@ -1,6 +1,7 @@
 /*
  * Client side of the sessions named pipe. One channel factory and one proxy, created when the
- * class is first used, serve every static call, and each method forwards its arguments unchanged
+ * class is first used, serve every static call (the proxy is replaced when a failed call leaves it
+ * faulted), and each method forwards its arguments unchanged
  * to the service.
  */
 using System.Collections.Generic;
@@ -18,13 +19,7 @@ namespace SureCheck.WcfService
                 new EndpointAddress("net.pipe://localhost/PipeSessions"));
 
         static ISessionsService channel = pipeFactory.CreateChannel();
-
-        /// <summary>
-        /// A channel that a failed call left faulted is replaced, so later calls can go through.
-        /// </summary>
-        static ISessionsService pipeProxy => ((ICommunicationObject)channel).State == CommunicationState.Faulted
-            ? (channel = pipeFactory.CreateChannel())
-            : channel;
+        static ISessionsService pipeProxy => WcfService.Usable(pipeFactory, ref channel);
 
         public static IEnumerable<SessionModel> Get()
         {

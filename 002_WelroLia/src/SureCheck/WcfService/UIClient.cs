@@ -1,7 +1,7 @@
 /*
  * Sends show, hide and kill requests over the UI named pipe to the instance hosting the UI
  * service; App uses it from a later launch to control the running one. One proxy, created at type
- * initialization, is shared by all calls.
+ * initialization, is shared by all calls and replaced when a failed call leaves it faulted.
  */
 using System.ServiceModel;
 
@@ -15,13 +15,7 @@ namespace SureCheck.WcfService
                 new EndpointAddress("net.pipe://localhost/PipeUI"));
 
         static IUIService channel = pipeFactory.CreateChannel();
-
-        /// <summary>
-        /// A channel that a failed call left faulted is replaced, so later calls can go through.
-        /// </summary>
-        static IUIService pipeProxy => ((ICommunicationObject)channel).State == CommunicationState.Faulted
-            ? (channel = pipeFactory.CreateChannel())
-            : channel;
+        static IUIService pipeProxy => WcfService.Usable(pipeFactory, ref channel);
 
         public static void ShowUI()
         {

@@ -24,6 +24,13 @@ namespace SureCheck.WcfService
         /// </summary>
         static int numberOfAttempts = 1;
 
+        /// <summary>
+        /// Hands back a client's channel, first replacing it from the factory when a failed call
+        /// left it faulted, so later calls can go through.
+        /// </summary>
+        internal static T Usable<T>(ChannelFactory<T> factory, ref T channel) =>
+            ((ICommunicationObject)channel).State == CommunicationState.Faulted ? (channel = factory.CreateChannel()) : channel;
+
         public static void Start()
         {
             TryStartFrameworkService();
