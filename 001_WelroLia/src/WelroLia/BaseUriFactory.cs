@@ -27,8 +27,7 @@ namespace WelroLia
 		private static string GetUri()
 		{
 			var ip = IPAddress.Parse("127.0.0.1");
-			var port = basePort;
-			port = GetPort(ip);
+			var port = GetPort(ip);
 			DorlabexRegistry.SetBaseUri($"http://{ip}:{port}");
 			return $"http://{ip}:{port}";
 		}
@@ -47,7 +46,7 @@ namespace WelroLia
                  return port;
              }
              port++;
-            } while (port <= 65535);
+            } while (port <= IPEndPoint.MaxPort);
 
             // Returned only when every port from 49152 to 65535 failed to open.
             return -1;

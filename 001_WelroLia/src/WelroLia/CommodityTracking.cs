@@ -38,7 +38,7 @@ namespace WelroLia
                 }
             };
 
-            var result = EasClient.TryPostAsync<CommodityTrackingResponse>(1, EASURL, reqObj);
+            var result = EasClient.TryPost<CommodityTrackingResponse>(1, EASURL, reqObj);
             if (result?.sections == null)
             {
                 return null;
@@ -115,13 +115,13 @@ namespace WelroLia
     {
         const string x_api_key = "YOUR_API_KEY";
 
-        public static T TryPostAsync<T>(int retries, string requestUri, object data)
+        public static T TryPost<T>(int retries, string requestUri, object data)
         {
             string json = null;
 
             while (retries-- > 0)
             {
-                json = PostAsync(requestUri, data);
+                json = Post(requestUri, data);
                 if (json == null)
                 {
                     System.Threading.Tasks.Task.Delay(2000).Wait();
@@ -133,7 +133,7 @@ namespace WelroLia
 
             return default(T);
         }
-        private static string PostAsync(string requestUri, object data)
+        private static string Post(string requestUri, object data)
         {
             try
             {

@@ -11,10 +11,10 @@ namespace WelroLia
     /// </summary>
     public class CustomFileSystem : IFileProvider
     {
-        private EmbeddedFileProvider efp;
+        private EmbeddedFileProvider embeddedFileProvider;
         public CustomFileSystem(Assembly assembly)
         {
-            efp = new Microsoft.Extensions.FileProviders.EmbeddedFileProvider(assembly);
+            embeddedFileProvider = new EmbeddedFileProvider(assembly);
         }
 
         /// <summary>
@@ -46,12 +46,12 @@ namespace WelroLia
         }
         public IFileInfo GetFileInfo(string subpath)
         {
-            return efp.GetFileInfo(TransformPath(subpath));
+            return embeddedFileProvider.GetFileInfo(TransformPath(subpath));
         }
 
         public IDirectoryContents GetDirectoryContents(string subpath)
         {
-            return efp.GetDirectoryContents(TransformPath(subpath));
+            return embeddedFileProvider.GetDirectoryContents(TransformPath(subpath));
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace WelroLia
         /// </summary>
         public IChangeToken Watch(string filter)
         {
-            return efp.Watch(filter);
+            return embeddedFileProvider.Watch(filter);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace WelroLia
 
         private const string dorlabexRegistryPath = @"Software\MellaDor\HP Diagnostics";
         private const string wow64DorlabexRegistryPath = @"Software\WOW6432Node\MellaDor\HP Diagnostics";
-        private const string InternetExplorerStartPage = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\StartPage";
+        private const string ExplorerStartPage = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\StartPage";
         private const string SoftwareMicrosoftNarrator = @"HKEY_CURRENT_USER\Software\Microsoft\Narrator\";
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace WelroLia
         public static string GetDesktop()
         {
             // The empty default is returned when the value is absent.
-            return Registry.GetValue(InternetExplorerStartPage,
+            return Registry.GetValue(ExplorerStartPage,
                 "OpenAtLogon", "").ToString();
         }
 
@@ -100,13 +100,13 @@ namespace WelroLia
         {
             // The string must be a decimal number; text that is not a number throws
             // FormatException before anything is written.
-            Registry.SetValue(InternetExplorerStartPage, "OpenAtLogon", Convert.ToUInt64(desktopkey),
+            Registry.SetValue(ExplorerStartPage, "OpenAtLogon", Convert.ToUInt64(desktopkey),
                 RegistryValueKind.QWord);
         }
         
         public static void CancelDesktop()
         {
-            Registry.SetValue(InternetExplorerStartPage, "OpenAtLogon", 0, RegistryValueKind.QWord);
+            Registry.SetValue(ExplorerStartPage, "OpenAtLogon", 0, RegistryValueKind.QWord);
         }
         
         /// <summary>

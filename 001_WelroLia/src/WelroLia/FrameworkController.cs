@@ -520,7 +520,7 @@ namespace WelroLia
         }
 
         [HttpGet("api/html/{id}")]
-        public IActionResult html(Guid id)
+        public IActionResult Html(Guid id)
         {
             if (!HttpSecurity.Authorized(HttpContext))
                 return Unauthorized();
@@ -528,7 +528,7 @@ namespace WelroLia
         }
 
         [HttpGet("api/javascript/{id}")]
-        public IActionResult javascript(Guid id)
+        public IActionResult Javascript(Guid id)
         {
             if (!HttpSecurity.Authorized(HttpContext))
                 return Unauthorized();
@@ -544,17 +544,14 @@ namespace WelroLia
             // from them.
             framework.CSOSession = cso;
             framework.AgentSession = agent;
-            var fw = framework;
             var platform = framework.Platform;
-            var s = ToolFrameworkPackage.SystemInfo.Instance;
-            var f = framework;
 
             // Each logger receives the agent and CSO values from the route, and the HTML logger
             // also gets every loaded tool. Those values end up in the log output.
             List<ILogWriter> loggers = new List<ILogWriter>()
             {
                 new ToolFrameworkPackage.HTMLLogger(platform,
-                s,
+                ToolFrameworkPackage.SystemInfo.Instance,
                 ToolFrameworkPackage.SystemInfo.Instance,
                 framework.ToolLoader.ToolContextDictionary.Values.Select(context => context.Tool),
                 agent,
@@ -564,7 +561,7 @@ namespace WelroLia
             };
 
             // Replaces the history object, so every later history read goes through these loggers.
-            fw.History = ToolFrameworkPackage.History2.Create(platform, s, f, loggers);
+            framework.History = ToolFrameworkPackage.History2.Create(platform, ToolFrameworkPackage.SystemInfo.Instance, framework, loggers);
             return Accepted("", null);
         }
 

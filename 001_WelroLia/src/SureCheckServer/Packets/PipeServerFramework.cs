@@ -32,14 +32,12 @@ namespace SureCheckServer.Packets
         public IEnumerable<string> GetSupportedTests()
         {
             var result = controller.SupportedTests() as OkObjectResult;
-            var tests = result?.Value as IEnumerable<string>;
-            return tests;
+            return result?.Value as IEnumerable<string>;
         }
         public IEnumerable<HistoryRecord> GetHistory(string startTime)
         {
             var result = controller.GetHistory(startTime) as OkObjectResult;
-            var record = result?.Value as IEnumerable<HistoryRecord>;
-            return record;
+            return result?.Value as IEnumerable<HistoryRecord>;
         }
     }
 }

@@ -22,21 +22,18 @@ namespace SureCheckServer.Packets
         public SessionModel Post(IEnumerable<ToolStatus> tests, string sessionId = null, int launchPoint = 0)
         {
             var result = controller.Post(tests.ToList(), sessionId, launchPoint) as AcceptedResult;
-            var sessionModel = result?.Value as SessionModel;
-            return sessionModel;
+            return result?.Value as SessionModel;
         }
         public IEnumerable<SessionModel> Get()
         {
             var result = controller.Get() as OkObjectResult;
-            var sessionModels = result?.Value as IEnumerable<SessionModel>;
-            return sessionModels;
+            return result?.Value as IEnumerable<SessionModel>;
         }
         public SessionModel Get(string id)
         {
             var nonRelativeId = id.Substring("/api/sessions/".Length);
             var result = controller.Get(nonRelativeId) as OkObjectResult;
-            var sessionModel = result?.Value as SessionModel;
-            return sessionModel;
+            return result?.Value as SessionModel;
         }
     }
 }
