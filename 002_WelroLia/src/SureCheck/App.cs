@@ -290,7 +290,7 @@ namespace SureCheck
                 // none is found, and then nothing is restored.
                 var previousProcess = Process.GetProcessesByName(current.ProcessName)
                     .FirstOrDefault(p => p.Id != current.Id);
-                if (previousProcess != null) CreateSingleInstance(previousProcess);
+                if (previousProcess != null) BringToFront(previousProcess);
 
                 Exit0(3);
             }
@@ -334,18 +334,18 @@ namespace SureCheck
         /// </summary>
         static void OnPowerModeChanged(object sender, PowerModeChangedEventArgs e)
         {
-            var messeage = $"OnPowerModeChanged event received: {e.Mode}";
+            var message = $"OnPowerModeChanged event received: {e.Mode}";
 
             if (e.Mode == PowerModes.Suspend)
             {
-                WelroLia.UserInterface.Cancel(messeage);
+                WelroLia.UserInterface.Cancel(message);
             }
         }
 
         /// <summary>
         /// Brings the other instance's main window to the foreground; Restore also un-minimizes it.
         /// </summary>
-        static void CreateSingleInstance(Process process)
+        static void BringToFront(Process process)
         {
             NativeMethods.SetForegroundWindow(process.MainWindowHandle);
             NativeMethods.ShowWindow(process.MainWindowHandle, WindowShowStyle.Restore);
@@ -520,7 +520,7 @@ namespace SureCheck
 
             // A failed probe is reported with the standard-user administrator message, before the
             // explicit elevation check further down.
-            if (!WindowsEnvironmentisReadyToRunApplication())
+            if (!WindowsEnvironmentIsReadyToRunApplication())
             {
                 string infoMessage = "Administrator Privileges Required";
                 string info = "CymeTor cannot run under a Standard User account. " +
@@ -619,7 +619,7 @@ namespace SureCheck
         /// SMBIOS table class in the root\WMI namespace. Any exception from either returns false;
         /// the query result itself is discarded.
         /// </summary>
-        static bool WindowsEnvironmentisReadyToRunApplication()
+        static bool WindowsEnvironmentIsReadyToRunApplication()
         {
             try
             {

@@ -12,10 +12,10 @@ namespace SureCheck
         /// <summary>
         /// GetWarrantyCodeParams
         /// </summary>
-        public string GetWarrantyCodeParams(string failurId)
+        public string GetWarrantyCodeParams(string failureId)
         {
             const string invalidFailureIdResult = "Error: Invalid Failure ID";
-            if (IsValidFailureIdFormat(failurId))
+            if (IsValidFailureIdFormat(failureId))
             {
                 return "{failureId:xxxx-xxxx-xxxx-xxxx,productName:123ProductName,origin:CymeTors}";
             }

@@ -107,7 +107,7 @@ namespace ToolFrameworkPackage
                 {
                     HTMLLogger logger = new HTMLLogger(
                         Framework.Platform,
-                        (ILocalizedSystemInfo)SystemInfo.Instance,
+                        SystemInfo.Instance,
                         SystemInfo.Instance,
                         Framework.ToolLoader.ToolContextDictionary.Values.Select(s => s.Tool));
 

@@ -57,7 +57,7 @@ namespace ToolFrameworkPackage
         {
             List<HistoryRecord2> results = new List<HistoryRecord2>();
 
-            foreach (var result in GetEventRecords($"*[System/Provider[@Name='{recordSource}']][System/EventID={406}]"))
+            foreach (var result in GetEventRecords($"*[System/Provider[@Name='{recordSource}']][System/EventID=406]"))
             {
                 HistoryRecord2 value = GetHistoryRecord(result);
 
@@ -107,16 +107,16 @@ namespace ToolFrameworkPackage
 
         private static void SaveHistoryRecord(IPlatform platform, HistoryRecord record, string msg, string cso)
         {
-            string RecordsPath = GetRecordsPath(platform, cso);
+            string recordsPath = GetRecordsPath(platform, cso);
 
-            if(Directory.Exists(RecordsPath) == false)
+            if(Directory.Exists(recordsPath) == false)
             {
-                Directory.CreateDirectory(RecordsPath);
+                Directory.CreateDirectory(recordsPath);
             }
 
             // Colons are not allowed in file names, so a start time containing 10:15:30 becomes
             // 10-15-30. The tool id and .json follow it.
-            File.WriteAllText(Path.Combine(RecordsPath, $"{record.FormattedStartTime.Replace(":", "-")}.{record.Id}.json"), msg);
+            File.WriteAllText(Path.Combine(recordsPath, $"{record.FormattedStartTime.Replace(":", "-")}.{record.Id}.json"), msg);
         }
 
         public static string GetRecordsPath(IPlatform platform, string cso)
@@ -191,11 +191,11 @@ namespace ToolFrameworkPackage
                 return;
             }
 
-            RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\" + logName, true);
-            if (rk != null)
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\" + logName, true);
+            if (key != null)
             {
-                rk.SetValue("MaxSize", maxSize);
-                rk.Close();
+                key.SetValue("MaxSize", maxSize);
+                key.Close();
             }
         }
 

@@ -33,7 +33,7 @@ namespace WelroLia
 
         #region Private Methods
 
-        void es(IToolGroup g)
+        void SetLocalizedName(IToolGroup g)
         {
             // Each call overwrites any earlier LocalizedName with the lookup result.
             g.LocalizedName = GetLocalizedString(g.InvariantName);

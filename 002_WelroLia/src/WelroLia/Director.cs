@@ -397,8 +397,6 @@ namespace WelroLia
             // would put null into the list.
             var testServices = toolgroups.Where(g => g.IsView == false).SelectMany(g => g.Tools);
 
-            var HDDSelfTest = toolgroups.Where(g => g.IsView == false).SelectMany(g => g.Tools).Where(t => t.GetType() == typeof(ShortDSTWrapper)).FirstOrDefault();
-
             // Fast and extended runs hold the very objects from the component groups, not copies.
             // They differ in three slots: short versus extended drive self-test, short versus
             // extended video memory test, and fast versus full CPU stress. The other six tests

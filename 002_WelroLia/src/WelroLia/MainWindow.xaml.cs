@@ -181,7 +181,7 @@ namespace WelroLia {
         /// <summary>
         /// Initialized fires during InitializeComponent, before Loaded, so these subscriptions
         /// exist before the page does. Any InvokeScript failure in that gap is caught in
-        /// SentEventToFrontEnd.
+        /// SendEventToFrontEnd.
         /// </summary>
         private void Window_Initialized(object sender, EventArgs e) {
             Title = "PC Hardware Diagnostics Windows " + SystemInfo.Instance.ApplicationVersion.ToString();
@@ -190,11 +190,11 @@ namespace WelroLia {
             // the browser's thread.
             Framework.TestDataReceivedEvent
                 .ObserveOn(uiThread)
-                .Subscribe(s => { SentEventToFrontEnd("invokeHdwListener", s.Sender, s.Data); });
+                .Subscribe(s => { SendEventToFrontEnd("invokeHdwListener", s.Sender, s.Data); });
 
             Framework.FireTestResultPromptEvent
                 .ObserveOn(uiThread)
-                .Subscribe(s => { SentEventToFrontEnd("invokeTestResultPromptListener", s.Sender, s.Data); });
+                .Subscribe(s => { SendEventToFrontEnd("invokeTestResultPromptListener", s.Sender, s.Data); });
         }
 
         /// <summary>
@@ -270,32 +270,32 @@ namespace WelroLia {
                     return;
                 }
 
-                using (var sfd = new System.Windows.Forms.FolderBrowserDialog()) {
-                    sfd.Description = string.Format("{0}\n\n{1}", GetAppTitle(),
+                using (var folderDialog = new System.Windows.Forms.FolderBrowserDialog()) {
+                    folderDialog.Description = string.Format("{0}\n\n{1}", GetAppTitle(),
                         Director.Instance.GetLocalizedString("ChooseFolderToSaveLogs"));
-                    System.Windows.Forms.DialogResult result = sfd.ShowDialog();
+                    System.Windows.Forms.DialogResult result = folderDialog.ShowDialog();
 
                     if (result == System.Windows.Forms.DialogResult.OK &&
-                        !string.IsNullOrWhiteSpace(sfd.SelectedPath)) {
+                        !string.IsNullOrWhiteSpace(folderDialog.SelectedPath)) {
                         var cso = Framework.CSOSession;
-                        var log_path = GetSrcLogsPath(cso);
+                        var logPath = GetSrcLogsPath(cso);
                         // Creating the source folder first keeps CopyFiles from failing when no
                         // logs exist yet; an empty folder copies nothing.
-                        Directory.CreateDirectory(log_path);
-                        var target = Path.Combine(sfd.SelectedPath, GetSubFolder(cso));
+                        Directory.CreateDirectory(logPath);
+                        var target = Path.Combine(folderDialog.SelectedPath, GetSubFolder(cso));
                         Directory.CreateDirectory(target);
-                        CopyFiles(new DirectoryInfo(log_path), new DirectoryInfo(target));
+                        CopyFiles(new DirectoryInfo(logPath), new DirectoryInfo(target));
                         // The BIOS version string is used directly as the folder name under the
                         // copied session folder.
-                        var bios_sub_folder = Path.Combine(target, SystemInfo.Instance.BiosVersion);
-                        Directory.CreateDirectory(bios_sub_folder);
+                        var biosSubFolder = Path.Combine(target, SystemInfo.Instance.BiosVersion);
+                        Directory.CreateDirectory(biosSubFolder);
                         var logger = new HTMLLogger(Framework.Platform, SystemInfo.Instance,
                             SystemInfo.Instance, Framework.ToolLoader.ToolContextDictionary.Values.Select(s => s.Tool));
                         var standaloneHTML = logger.GetLogAsStandalone(Framework.History.Records );
 
                         var filename = Framework.Platform.GetProgramName();
-                        File.WriteAllText(Path.Combine(bios_sub_folder, filename + ".html"), standaloneHTML);
-                        var jsonPath = Path.Combine(bios_sub_folder, filename + ".json");
+                        File.WriteAllText(Path.Combine(biosSubFolder, filename + ".html"), standaloneHTML);
+                        var jsonPath = Path.Combine(biosSubFolder, filename + ".json");
 
                         // Serializes the whole History object with default Json.NET settings, so
                         // names keep their C# casing, unlike the lowercase JSON sent to the page.
@@ -424,7 +424,7 @@ namespace WelroLia {
         /// </summary>
         private void Api_COMPropertyUpdate(object sender, COMUpdateEventArgs e) {
             Application.Current.Dispatcher.Invoke(() => {
-                SentEventToFrontEnd("invokeComPropertyUpdated", null, e);
+                SendEventToFrontEnd("invokeComPropertyUpdated", null, e);
             });
         }
 
@@ -501,8 +501,7 @@ namespace WelroLia {
         private Stream GetStreamFromResource(object o, string name) {
             var file = o.GetType().Assembly.GetManifestResourceNames()
                 .Where(r => r.EndsWith(name)).FirstOrDefault();
-            var stream = o.GetType().Assembly.GetManifestResourceStream(file);
-            return stream;
+            return o.GetType().Assembly.GetManifestResourceStream(file);
         }
 
         /// <summary>
@@ -596,8 +595,8 @@ namespace WelroLia {
 
             if (document.styleSheets.length < 31)
             {
-                IHTMLStyleSheet ss = document.createStyleSheet();
-                ss.cssText = this.GetStringFromResource(this, "styles.bundle.css");
+                IHTMLStyleSheet styleSheet = document.createStyleSheet();
+                styleSheet.cssText = this.GetStringFromResource(this, "styles.bundle.css");
             }
         }
 
@@ -626,13 +625,12 @@ namespace WelroLia {
         /// to the global script function named by invoker; null data is sent as "null". Failures
         /// are reported through FireExceptionRaised and not rethrown.
         /// </summary>
-        private void SentEventToFrontEnd(string invoker, ITool sender, object data) {
-            WebBrowser globalBrowser = browser;
+        private void SendEventToFrontEnd(string invoker, ITool sender, object data) {
             try {
                 JsonSerializerSettings settings = new JsonSerializerSettings();
                 settings.ContractResolver = new LowercaseContractResolver();
                 var json = JsonConvert.SerializeObject(data, Formatting.None, settings);
-                globalBrowser.InvokeScript(invoker, json);
+                browser.InvokeScript(invoker, json);
             }
             catch (Exception ex) {
                 Framework.FireExceptionRaised("ToolFramework", ex.Message, ex.StackTrace);

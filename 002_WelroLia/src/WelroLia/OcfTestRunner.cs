@@ -303,67 +303,67 @@ namespace WelroLia
             // uses. Each group's numbering starts again at zero.
             if (OcfCommandLine.FastSystemTests)
             {
-                InitializeTestsAsync(fastSystemTests);
+                InitializeTests(fastSystemTests);
             }
 
             if (OcfCommandLine.BatteryTest)
             {
-                InitializeTestsAsync(batteryTests);
+                InitializeTests(batteryTests);
             }
 
             if (OcfCommandLine.ShortDst)
             {
-                InitializeTestsAsync(dstTests);
+                InitializeTests(dstTests);
             }
 
             if (OcfCommandLine.VideoMemoryFastCheckTest)
             {
-                InitializeTestsAsync(videoMemoryFastCheckTests);
+                InitializeTests(videoMemoryFastCheckTests);
             }
 
             if (OcfCommandLine.VideoExtendedMemoryCheckTest)
             {
-                InitializeTestsAsync(videoExtendedMemoryCheckTests);
+                InitializeTests(videoExtendedMemoryCheckTests);
             }
 
             if (OcfCommandLine.CpuStressComponentTest)
             {
-                InitializeTestsAsync(cpuStressComponentTests);
+                InitializeTests(cpuStressComponentTests);
             }
 
             if (OcfCommandLine.CpuStressComponentFastTest)
             {
-                InitializeTestsAsync(cpuStressComponentFastTests);
+                InitializeTests(cpuStressComponentFastTests);
             }
 
             if (OcfCommandLine.IrqWiredTest)
             {
-                InitializeTestsAsync(irqWiredTests);
+                InitializeTests(irqWiredTests);
             }
 
             if (OcfCommandLine.RomWiredTest)
             {
-                InitializeTestsAsync(romWiredTests);
+                InitializeTests(romWiredTests);
             }
 
             if (OcfCommandLine.IrqWifiTest)
             {
-                InitializeTestsAsync(irqWifiTests);
+                InitializeTests(irqWifiTests);
             }
 
             if (OcfCommandLine.RomWifiTest)
             {
-                InitializeTestsAsync(romWifiTests);
+                InitializeTests(romWifiTests);
             }
 
             if (OcfCommandLine.AcAdapterTest)
             {
-                InitializeTestsAsync(acAdapterTests);
+                InitializeTests(acAdapterTests);
             }
 
             if (OcfCommandLine.DiskReadVerifyTest)
             {
-                InitializeTestsAsync(diskReadVerifyTests);
+                InitializeTests(diskReadVerifyTests);
             }
 
             // The initial state data is posted once, after all enabled groups have added their
@@ -375,7 +375,7 @@ namespace WelroLia
         /// Initialize systems under test
         /// </summary>
         /// <param name="tests"></param>
-        private static void InitializeTestsAsync(IEnumerable<TestToRun> tests)
+        private static void InitializeTests(IEnumerable<TestToRun> tests)
         {
             // testIndex goes on from the actions earlier groups added, so every test of every
             // enabled group gets its own action index. Later lookups go by Id and take the first
@@ -988,7 +988,7 @@ namespace WelroLia
             string json = metadata.ToString(Formatting.None);
             if (json == null)
             {
-                stateDataResult.MetaData = GetDefaultMedata(json);
+                stateDataResult.MetaData = GetDefaultMetadata(json);
                 return;
             }
             else if (json.Contains("WelroLia.WinDSTMetaData"))
@@ -998,7 +998,7 @@ namespace WelroLia
                     WinDSTMetaDataModel winDSTMetadataModel = FromJson<WinDSTMetaDataModel>(json);
                     if (winDSTMetadataModel == null)
                     {
-                        stateDataResult.MetaData = GetDefaultMedata(json);
+                        stateDataResult.MetaData = GetDefaultMetadata(json);
                         return;
                     }
 
@@ -1024,7 +1024,7 @@ namespace WelroLia
                 }
                 catch
                 {
-                    stateDataResult.MetaData = GetDefaultMedata(json);
+                    stateDataResult.MetaData = GetDefaultMetadata(json);
                 }
             }
             else if (json.Contains("WelroLia.BatteryMetaData"))
@@ -1034,7 +1034,7 @@ namespace WelroLia
                     BatteryMetaDataModel batteryMetaDataModel = FromJson<BatteryMetaDataModel>(json);
                     if (batteryMetaDataModel == null)
                     {
-                        stateDataResult.MetaData = GetDefaultMedata(json);
+                        stateDataResult.MetaData = GetDefaultMetadata(json);
                         return;
                     }
 
@@ -1055,7 +1055,7 @@ namespace WelroLia
                 }
                 catch
                 {
-                    stateDataResult.MetaData = GetDefaultMedata(json);
+                    stateDataResult.MetaData = GetDefaultMetadata(json);
                 }
             }
             else if (json.Contains("WelroLia.CpuStressResultMetaData"))
@@ -1065,7 +1065,7 @@ namespace WelroLia
                     CpuStressResultMetaDataModel cpuStressResultMetaDataModel = FromJson<CpuStressResultMetaDataModel>(json);
                     if (cpuStressResultMetaDataModel == null)
                     {
-                        stateDataResult.MetaData = GetDefaultMedata(json);
+                        stateDataResult.MetaData = GetDefaultMetadata(json);
                         return;
                     }
 
@@ -1079,7 +1079,7 @@ namespace WelroLia
                 }
                 catch
                 {
-                    stateDataResult.MetaData = GetDefaultMedata(json);
+                    stateDataResult.MetaData = GetDefaultMetadata(json);
                 }
             }
             else if (json.Contains("WelroLia.CdmNetDiagMetadata"))
@@ -1089,7 +1089,7 @@ namespace WelroLia
                     CdmNetDiagMetadataModel cdmNetDiagMetadataModel = FromJson<CdmNetDiagMetadataModel>(json);
                     if (cdmNetDiagMetadataModel == null)
                     {
-                        stateDataResult.MetaData = GetDefaultMedata(json);
+                        stateDataResult.MetaData = GetDefaultMetadata(json);
                         return;
                     }
 
@@ -1101,7 +1101,7 @@ namespace WelroLia
                 }
                 catch
                 {
-                    stateDataResult.MetaData = GetDefaultMedata(json);
+                    stateDataResult.MetaData = GetDefaultMetadata(json);
                 }
             }
             else if (json.Contains("WelroLia.DiskReadMetaData"))
@@ -1111,7 +1111,7 @@ namespace WelroLia
                     DiskReadMetaDataModel diskReadMetaDataModel = FromJson<DiskReadMetaDataModel>(json);
                     if (diskReadMetaDataModel == null)
                     {
-                        stateDataResult.MetaData = GetDefaultMedata(json);
+                        stateDataResult.MetaData = GetDefaultMetadata(json);
                         return;
                     }
 
@@ -1125,7 +1125,7 @@ namespace WelroLia
                 }
                 catch
                 {
-                    stateDataResult.MetaData = GetDefaultMedata(json);
+                    stateDataResult.MetaData = GetDefaultMetadata(json);
                 }
             }
             else if (json.Contains("WelroLia.CdmVideoDiagMetadata"))
@@ -1135,7 +1135,7 @@ namespace WelroLia
                     CdmVideoDiagMetadataModel cdmVideoDiagMetadataModel = FromJson<CdmVideoDiagMetadataModel>(json);
                     if (cdmVideoDiagMetadataModel == null)
                     {
-                        stateDataResult.MetaData = GetDefaultMedata(json);
+                        stateDataResult.MetaData = GetDefaultMetadata(json);
                         return;
                     }
 
@@ -1148,7 +1148,7 @@ namespace WelroLia
                 }
                 catch
                 {
-                    stateDataResult.MetaData = GetDefaultMedata(json);
+                    stateDataResult.MetaData = GetDefaultMetadata(json);
                 }
             }
             else if (json.Contains("WelroLia.ACPowerResultMetadata"))
@@ -1158,7 +1158,7 @@ namespace WelroLia
                     ACPowerResultMetadataModel acPowerResultMetadataModel = FromJson<ACPowerResultMetadataModel>(json);
                     if (acPowerResultMetadataModel == null)
                     {
-                        stateDataResult.MetaData = GetDefaultMedata(json);
+                        stateDataResult.MetaData = GetDefaultMetadata(json);
                         return;
                     }
 
@@ -1178,13 +1178,13 @@ namespace WelroLia
                 }
                 catch
                 {
-                    stateDataResult.MetaData = GetDefaultMedata(json);
+                    stateDataResult.MetaData = GetDefaultMetadata(json);
                 }
             }
             else
             {
                 // An unrecognized marker keeps the raw text in MetaData and sets no typed field.
-                stateDataResult.MetaData = GetDefaultMedata(json);
+                stateDataResult.MetaData = GetDefaultMetadata(json);
             }
         }
 
@@ -1193,7 +1193,7 @@ namespace WelroLia
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        private static string GetDefaultMedata(string json)
+        private static string GetDefaultMetadata(string json)
         {
             // Caps the stored text at 4000 characters plus "...", so at most 4003. A
             // 5000-character string keeps its first 4000 characters.
@@ -1217,7 +1217,7 @@ namespace WelroLia
         {
             // The first pass adds one result line per test in the group, coded with the enum name
             // "Cancelled" and marked NotRun. Indexes count from 0 in group order, matching the
-            // numbering from InitializeTestsAsync.
+            // numbering from InitializeTests.
             int actionIdIndex = 0;
             foreach (TestToRun test in tests)
             {

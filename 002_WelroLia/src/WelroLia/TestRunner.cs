@@ -254,16 +254,16 @@ namespace WelroLia
         /// <returns>true while any of the tests are executing</returns>
         private static bool TestsAreExecuting(string url)
         {
-            // The null-conditional leaves executing null when either the session or its Status is
+            // The null-conditional leaves status null when either the session or its Status is
             // null. That case returns true, so polling continues.
             var session = SessionsClient.Get(url);
-            var executing = session?.Status;
-            if (executing == null)
+            var status = session?.Status;
+            if (status == null)
             {
                 return true;
             }
 
-            return executing.Executing;
+            return status.Executing;
         }
 
         /// <summary>

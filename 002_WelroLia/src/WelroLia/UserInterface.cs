@@ -100,9 +100,9 @@ namespace WelroLia
             List<ILogWriter> logWriters = new List<ILogWriter>
             {
                 new HTMLLogger(ToolFramework.Platform, SystemInfo.Instance, SystemInfo.Instance, ToolFramework.ToolLoader.ToolContextDictionary.Values.Select(s => s.Tool)),
-                new CEEmentLogger(ToolFramework.Platform, SystemInfo.Instance, (ICeementSystem)SystemInfo.Instance, ToolFramework.CSOSession),
-                new TelemetryLogger(ToolFramework.Platform, SystemInfo.Instance, (ICeementSystem) SystemInfo.Instance, ToolFramework.CSOSession),
-                new RecordLogger(ToolFramework.Platform, SystemInfo.Instance, (ICeementSystem)SystemInfo.Instance, ToolFramework.CSOSession),
+                new CEEmentLogger(ToolFramework.Platform, SystemInfo.Instance, SystemInfo.Instance, ToolFramework.CSOSession),
+                new TelemetryLogger(ToolFramework.Platform, SystemInfo.Instance, SystemInfo.Instance, ToolFramework.CSOSession),
+                new RecordLogger(ToolFramework.Platform, SystemInfo.Instance, SystemInfo.Instance, ToolFramework.CSOSession),
                 new MonitoringLogger()
             };
             // History is assigned only after the writer list exists, because the writers are

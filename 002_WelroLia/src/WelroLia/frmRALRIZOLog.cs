@@ -31,13 +31,13 @@ namespace WelroLia
             this.Close();
         }
 
-        private void ClearTable()
+        private void SetRowFromForm()
         {
             dt.Clear();
             // Rows.Add throws if the table has fewer than ten columns, so column order must match
             // these values. Issue and root codes are joined with a hyphen, so "12" and "7" become
             // "12-7".
-            dt.Rows.Add(DateTime.Now.ToString("dd-MMM-yyyy"), DateTime.Now.ToString("HH:mm:ss"), tboxCompany.Text, tboxDescription.Text, tboxError.Text, tboxSKN.Text, String.Concat(tboxIssueCode.Text, "-", tboxRootCode.Text),  String.Concat(dtArrival.Value.ToString("dd-MMM-yyyy")), dtArrival.Value.ToString("HH:mm:ss"), tboxMALLoan.Text);
+            dt.Rows.Add(DateTime.Now.ToString("dd-MMM-yyyy"), DateTime.Now.ToString("HH:mm:ss"), tboxCompany.Text, tboxDescription.Text, tboxError.Text, tboxSKN.Text, String.Concat(tboxIssueCode.Text, "-", tboxRootCode.Text),  dtArrival.Value.ToString("dd-MMM-yyyy"), dtArrival.Value.ToString("HH:mm:ss"), tboxMALLoan.Text);
         }
 
         private void frmRALRIZOLog_Load_1(object sender, EventArgs e)
@@ -58,7 +58,7 @@ namespace WelroLia
                 using (System.IO.StreamWriter file = new System.IO.StreamWriter(log, true))
                 {
                     file.WriteLine("ROOT_CAUSE_CODES_VARIABLE_CSV_INPUT,1,OF");
-                    this.ClearTable();
+                    this.SetRowFromForm();
                     foreach (DataRow dr in dt.Rows)
                     {
                         var line = "";

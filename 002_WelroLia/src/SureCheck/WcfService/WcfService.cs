@@ -18,8 +18,8 @@ namespace SureCheck.WcfService
         static ServiceHost sessionsHost;
         static ServiceHost uiHost;
         /// <summary>
-        /// With the loop condition n_attempts &lt;= numberOfAttempts, a value of 1 allows two
-        /// tries: the first failure leaves n_attempts at 1 and loops, and the second leaves it at 2
+        /// With the loop condition attempts &lt;= numberOfAttempts, a value of 1 allows two
+        /// tries: the first failure leaves attempts at 1 and loops, and the second leaves it at 2
         /// and stops.
         /// </summary>
         static int numberOfAttempts = 1;
@@ -47,12 +47,12 @@ namespace SureCheck.WcfService
 
         static void TryStartFrameworkService()
         {
-            int n_attempts = 0;
+            int attempts = 0;
             do
             {
                 try
                 {
-                    ++n_attempts;
+                    ++attempts;
                     StartFrameworkService();
                     break;
                 }
@@ -64,17 +64,17 @@ namespace SureCheck.WcfService
                     Task.Delay(2000).Wait();
                 }
             }
-            while (n_attempts <= numberOfAttempts);
+            while (attempts <= numberOfAttempts);
         }
 
         static void TryStartUIService()
         {
-            int n_attempts = 0;
+            int attempts = 0;
             do
             {
                 try
                 {
-                    ++n_attempts;
+                    ++attempts;
                     StartUIService();
                     break;
                 }
@@ -83,17 +83,17 @@ namespace SureCheck.WcfService
                     Task.Delay(2000).Wait();
                 }
             }
-            while (n_attempts <= numberOfAttempts);
+            while (attempts <= numberOfAttempts);
         }
 
         static void TryStartSessionsService()
         {
-            int n_attempts = 0;
+            int attempts = 0;
             do
             {
                 try
                 {
-                    ++n_attempts;
+                    ++attempts;
                     StartSessionsService();
                     break;
                 }
@@ -102,7 +102,7 @@ namespace SureCheck.WcfService
                     Task.Delay(2000).Wait();
                 }
             }
-            while (n_attempts <= numberOfAttempts);
+            while (attempts <= numberOfAttempts);
         }
 
         static void StartFrameworkService()

@@ -20,7 +20,7 @@ namespace SureCheckServer.Packets
         public FrameworkService()
         {
             service = new PipeServerFramework(
-                (IToolFramework)WelroLia.UserInterface.ToolFramework,
+                WelroLia.UserInterface.ToolFramework,
                 WelroLia.Director.Instance,
                 WelroLia.UserInterface.Settings,
                 ToolFrameworkPackage.SystemInfo.Instance,

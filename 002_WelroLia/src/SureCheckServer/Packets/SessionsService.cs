@@ -17,7 +17,7 @@ namespace SureCheckServer.Packets
 
         public SessionsService()
         {
-            service = new PipeServerSessions((IToolFramework)WelroLia.UserInterface.ToolFramework);
+            service = new PipeServerSessions(WelroLia.UserInterface.ToolFramework);
         }
 
         public IEnumerable<SessionModel> GetSessions()
