@@ -487,7 +487,7 @@ namespace WelroLia
             }
 
             // loop until execution ends
-            ToolFrameworkPackage.Status status2;
+            ToolFrameworkPackage.Status endStatus;
             // Completion poll: the loop breaks only when the session reports Executing as false
             // and no tool is in the Running state. Until then, each poll with a readable status
             // forwards changed percentages through ShowProgress.
@@ -495,15 +495,15 @@ namespace WelroLia
             {
                 Task.Delay(1000).Wait();
                 session = SessionsClient.Get(sessionUrl);
-                status2 = session?.Status;
-                if (status2 != null && status2.Statuses != null)
+                endStatus = session?.Status;
+                if (endStatus != null && endStatus.Statuses != null)
                 {
-                    if (!status2.Executing && !status2.Statuses.Any(s => s.State == State.Running))
+                    if (!endStatus.Executing && !endStatus.Statuses.Any(s => s.State == State.Running))
                     {
                         break;
                     }
 
-                    ShowProgress(progressList, status2);
+                    ShowProgress(progressList, endStatus);
                 }
             }
 
@@ -514,7 +514,7 @@ namespace WelroLia
             // For each known tool, in this order: it is marked Completed with 100 action percent
             // and 99 overall percent, its result lines are added, and then either all results
             // (verbose) or a condensed result from the tool's own State is posted.
-            foreach (var toolStatus in status2.Statuses)
+            foreach (var toolStatus in endStatus.Statuses)
             {
                 ActionProgress actionProgress = progressList.FirstOrDefault(p => p.Id == toolStatus.Id);
                 if (actionProgress != null)
@@ -1397,9 +1397,9 @@ namespace WelroLia
         {
             // When the requested family is missing, System.Drawing substitutes another family, so
             // the created font's Name differs. The case-insensitive comparison detects that.
-            using (Font TestFont = new Font(fontName, 8))
+            using (Font testFont = new Font(fontName, 8))
             {
-                return string.Compare(fontName, TestFont.Name, StringComparison.InvariantCultureIgnoreCase) == 0;
+                return string.Compare(fontName, testFont.Name, StringComparison.InvariantCultureIgnoreCase) == 0;
             }
         }
 
@@ -1451,9 +1451,9 @@ namespace WelroLia
             // countryCode initializers rely on when they cut characters 0-1 and 3-4. The invariant
             // culture's empty name gives "en-US". Only the first two letters pick the case, so
             // "de-at" gives "de-DE" and any unlisted language gives "en-US".
-            string UILanguageName = CultureInfo.CurrentUICulture.Name.ToLower();
-            if (String.IsNullOrEmpty(UILanguageName)) return "en-US";
-            switch (UILanguageName.Substring(0, 2))
+            string uiLanguageName = CultureInfo.CurrentUICulture.Name.ToLower();
+            if (String.IsNullOrEmpty(uiLanguageName)) return "en-US";
+            switch (uiLanguageName.Substring(0, 2))
             {
                 case "ar": return "ar-SA";
                 case "bg": return "bg-BG";
@@ -1461,7 +1461,7 @@ namespace WelroLia
                 case "gl": return "es-ES"; // Does not exist in OCF, fall back to spanish
                 case "eu": return "es-ES"; // Does not exist in OCF, fall back to spanish
                 // Only an exact "pt-br" gives pt-BR. "pt" alone or "pt-ao" gives pt-PT.
-                case "pt": return ((UILanguageName == "pt-br") ? "pt-BR" : "pt-PT");
+                case "pt": return ((uiLanguageName == "pt-br") ? "pt-BR" : "pt-PT");
                 case "cs": return "cs-CZ";
                 case "da": return "da-DK";
                 case "et": return "et-EE";
@@ -1489,7 +1489,7 @@ namespace WelroLia
                 case "sl": return "sl-SI";
                 case "sr": return "sr-BA";
                 // Only an exact "zh-tw" gives zh-TW. "zh-hant-tw" or "zh-hk" gives zh-CN.
-                case "zh": return ((UILanguageName == "zh-tw") ? "zh-TW" : "zh-CN");
+                case "zh": return ((uiLanguageName == "zh-tw") ? "zh-TW" : "zh-CN");
                 case "es": return "es-ES";
                 case "sv": return "sv-SE";
                 case "th": return "th-TH";

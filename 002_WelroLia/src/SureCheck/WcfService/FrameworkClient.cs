@@ -1,7 +1,7 @@
 /*
  * Reads the supported test names and the test history from the framework named pipe through one
- * proxy shared by all calls, replaced when a failed call leaves it faulted. History arrives as a JSON string and is deserialized with
- * Newtonsoft.Json.
+ * proxy shared by all calls, replaced when a failed call leaves it faulted. History arrives as a
+ * JSON string and is deserialized with Newtonsoft.Json.
  */
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,7 @@
 /*
  * Client side of the sessions named pipe. One channel factory and one proxy, created when the
  * class is first used, serve every static call (the proxy is replaced when a failed call leaves it
- * faulted), and each method forwards its arguments unchanged
- * to the service.
+ * faulted), and each method forwards its arguments unchanged to the service.
  */
 using System.Collections.Generic;
 using System.ServiceModel;
