@@ -28,8 +28,8 @@ namespace WelroLia
                 // empty check.
                 this.DataContext = new
                 {
-                    Description1 = (localizer.GetLocalizedString(textKey1)),
-                    Description2 = (localizer.GetLocalizedString(textKey2)),
+                    Description1 = localizer.GetLocalizedString(textKey1),
+                    Description2 = localizer.GetLocalizedString(textKey2),
                     ButtonContent2 = localizer.GetLocalizedString("Ok"),
                 };
             };

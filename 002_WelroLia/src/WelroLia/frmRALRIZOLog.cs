@@ -14,11 +14,11 @@ namespace WelroLia
 {
     public partial class frmRALRIZOLog : Form
     {
-        private DataTable dt;
+        private DataTable table;
         public frmRALRIZOLog(DataTable data)
         {
             InitializeComponent();
-            dt = data;
+            table = data;
         }
 
         private void frmRALRIZOLog_Load(object sender, EventArgs e)
@@ -33,11 +33,11 @@ namespace WelroLia
 
         private void SetRowFromForm()
         {
-            dt.Clear();
+            table.Clear();
             // Rows.Add throws if the table has fewer than ten columns, so column order must match
             // these values. Issue and root codes are joined with a hyphen, so "12" and "7" become
             // "12-7".
-            dt.Rows.Add(DateTime.Now.ToString("dd-MMM-yyyy"), DateTime.Now.ToString("HH:mm:ss"), tboxCompany.Text, tboxDescription.Text, tboxError.Text, tboxSKN.Text, String.Concat(tboxIssueCode.Text, "-", tboxRootCode.Text),  dtArrival.Value.ToString("dd-MMM-yyyy"), dtArrival.Value.ToString("HH:mm:ss"), tboxMALLoan.Text);
+            table.Rows.Add(DateTime.Now.ToString("dd-MMM-yyyy"), DateTime.Now.ToString("HH:mm:ss"), tboxCompany.Text, tboxDescription.Text, tboxError.Text, tboxSKN.Text, String.Concat(tboxIssueCode.Text, "-", tboxRootCode.Text),  dtArrival.Value.ToString("dd-MMM-yyyy"), dtArrival.Value.ToString("HH:mm:ss"), tboxMALLoan.Text);
         }
 
         private void frmRALRIZOLog_Load_1(object sender, EventArgs e)
@@ -59,10 +59,10 @@ namespace WelroLia
                 {
                     file.WriteLine("ROOT_CAUSE_CODES_VARIABLE_CSV_INPUT,1,OF");
                     this.SetRowFromForm();
-                    foreach (DataRow dr in dt.Rows)
+                    foreach (DataRow dr in table.Rows)
                     {
                         var line = "";
-                        for (int i = 0; i < dt.Columns.Count; i++)
+                        for (int i = 0; i < table.Columns.Count; i++)
                         {
                             // Each value is quoted and followed by a comma and line break, so a row
                             // becomes one value per line, and WriteLine adds an empty line after it.
