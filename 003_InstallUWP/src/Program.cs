@@ -13,9 +13,9 @@ namespace InstallUWP
     {
         private static bool IsRunAsAdmin()
         {
-            var wi = System.Security.Principal.WindowsIdentity.GetCurrent();
-            var wp = new System.Security.Principal.WindowsPrincipal(wi);
-            return wp.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+            var identity = WindowsIdentity.GetCurrent();
+            var principal = new WindowsPrincipal(identity);
+            return principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
 
         /// <summary>
@@ -62,35 +62,35 @@ namespace InstallUWP
 
 
             // Searches the executable's folder and all of its subfolders.
-            var files = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.appx", SearchOption.AllDirectories);
-            var licfile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.xml", SearchOption.AllDirectories);
-            var millFile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.msix", SearchOption.AllDirectories);
-            var AppxBundleFile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.appxbundle", SearchOption.AllDirectories);
-            var MillBundleFile = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.msixbundle", SearchOption.AllDirectories);
+            var appxFiles = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.appx", SearchOption.AllDirectories);
+            var licenseFiles = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.xml", SearchOption.AllDirectories);
+            var msixFiles = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.msix", SearchOption.AllDirectories);
+            var appxBundleFiles = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.appxbundle", SearchOption.AllDirectories);
+            var msixBundleFiles = Directory.GetFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "*.msixbundle", SearchOption.AllDirectories);
 
             // Later matches override earlier ones, so the precedence is msixbundle, then
             // appxbundle, then msix, then appx. With both an .appx and an .msixbundle present, the
             // .msixbundle is used. Only the first hit of each kind counts.
             string file = string.Empty;
-            if (files.Length > 0)
+            if (appxFiles.Length > 0)
             {
-                file = files[0].ToString();
+                file = appxFiles[0];
             }
-            if (millFile.Length > 0)
+            if (msixFiles.Length > 0)
             {
-                file = millFile[0].ToString();
+                file = msixFiles[0];
             }
-            if (AppxBundleFile.Length > 0)
+            if (appxBundleFiles.Length > 0)
             {
-                file = AppxBundleFile[0].ToString();
+                file = appxBundleFiles[0];
             }
-            if (MillBundleFile.Length > 0)
+            if (msixBundleFiles.Length > 0)
             {
-                file = MillBundleFile[0].ToString();
+                file = msixBundleFiles[0];
             }
 
             // Returns -1 when no package or no license file was found.
-            if (file.Length == 0 || licfile.Length == 0)
+            if (file.Length == 0 || licenseFiles.Length == 0)
                 return -1;
 
             // Provisioning for all users runs before the current-user install. The semicolon runs
@@ -99,7 +99,7 @@ namespace InstallUWP
             string script = @"Add-ProvisionedAppxPackage -Online -PackagePath ";
             script += QuotePath(file);
             script += " -LicensePath ";
-            script += QuotePath(licfile[0]);
+            script += QuotePath(licenseFiles[0]);
             script += ";Add-AppxPackage -Path ";
             script += QuotePath(file);
             using (PowerShell powerShellInstance = PowerShell.Create())
