@@ -300,7 +300,7 @@ namespace WelroLia
         private static void InitializeTests()
         {
             // Every enabled group registers its actions here in the same order RunTests later
-            // uses. Each group's numbering starts again at zero.
+            // uses. Each group's numbering goes on from the groups before it.
             if (OcfCommandLine.FastSystemTests)
             {
                 InitializeTests(fastSystemTests);
