@@ -28,17 +28,23 @@ namespace SureCheck.Controllers
         {
             using (TaskService ts = new TaskService())
             {
-                // The prefix is escaped, so only names that start with it literally match.
-                return ts.FindAllTasks(new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(namePrefix)), true);
+                return ts.FindAllTasks(NamePrefixPattern(namePrefix), true);
             }
+        }
+
+        /// <summary>
+        /// The prefix is escaped, so only names that start with it literally match.
+        /// </summary>
+        private static System.Text.RegularExpressions.Regex NamePrefixPattern(string namePrefix)
+        {
+            return new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(namePrefix));
         }
 
         public static bool DeleteTasks(string namePrefix)
         {
             using (TaskService ts = new TaskService())
             {
-                // Same pattern as GetTasks, so only tasks whose names start with the prefix go.
-                Task[] tasks = ts.FindAllTasks(new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(namePrefix)), true);
+                Task[] tasks = ts.FindAllTasks(NamePrefixPattern(namePrefix), true);
 
                 // False means nothing matched; true means each match was deleted.
                 if (!tasks.Any())
