@@ -46,6 +46,11 @@ namespace WelroLia
         }
 
         /// <summary>
+        /// The history's records; a missing history counts as empty.
+        /// </summary>
+        IEnumerable<HistoryRecord> HistoryRecords => framework.History?.Records ?? Enumerable.Empty<HistoryRecord>();
+
+        /// <summary>
         /// Maps the language's own display name to the locale code the UI uses. GetLocale reads it,
         /// and keys must match what localize.Language returns.
         /// </summary>
@@ -252,7 +257,7 @@ namespace WelroLia
 
             // Only records that started at or after the application start time count, so runs from
             // earlier sessions do not set the states shown here.
-            var history = framework.History?.Records.Where(r => r.StartTime >= start) ?? Enumerable.Empty<HistoryRecord>();
+            var history = HistoryRecords.Where(r => r.StartTime >= start);
             var unstaged = framework.GetStatus().Unstaged;
             var listOfGroups = new List<ITestGroupComponent>();
 
@@ -455,7 +460,7 @@ namespace WelroLia
             }
             // A record is included only if it both starts at or after "from" and stops at or
             // before "to". A run that overlaps either bound is left out.
-            var records = framework.History?.Records.Where(history => history.Id == id && history.StartTime >= start && history.StopTime <= finish) ?? Enumerable.Empty<HistoryRecord>();
+            var records = HistoryRecords.Where(history => history.Id == id && history.StartTime >= start && history.StopTime <= finish);
             var logs = CreateLogs(records);
             return Ok(logs);
         }
@@ -477,7 +482,7 @@ namespace WelroLia
             }
             // The instance is compared exactly as given in the route, with no URL decoding and no
             // case folding.
-            var records = framework.History?.Records.Where(history => history.Id == id && history.Instance == instance && history.StartTime >= start && history.StopTime <= finish) ?? Enumerable.Empty<HistoryRecord>();
+            var records = HistoryRecords.Where(history => history.Id == id && history.Instance == instance && history.StartTime >= start && history.StopTime <= finish);
             var logs = CreateLogs(records);
             return Ok(logs);
         }
