@@ -242,7 +242,7 @@ namespace WelroLia
         {
             if (toolsAreLoaded.HasValue && toolsAreLoaded.Value)
             {
-                toolgroups.ForEach(g => g.LocalizedName = GetLocalizedString(g.InvariantName)); // get a new localized name for each tool group
+                toolgroups.ForEach(SetLocalizedName); // get a new localized name for each tool group
 
                 return toolgroups;
             }
@@ -438,7 +438,7 @@ namespace WelroLia
             });
 
             // Names are set once at build time here; ToolGroups sets them again on each call.
-            toolgroups.ForEach(g => g.LocalizedName = GetLocalizedString(g.InvariantName)); // get a new localized name for each tool group
+            toolgroups.ForEach(SetLocalizedName); // get a new localized name for each tool group
 
             return toolgroups;
         } // end meth
